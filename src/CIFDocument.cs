@@ -876,7 +876,7 @@ namespace ResourceCore
         {
             errorCode = string.Empty;
             // The validation runs over every parsed table, with the save-time checks enabled.
-            return CifCarValidator.AreAllValidContents(isSavingAction: true, tableList: _luaTables, cifDocument: this, errorCode: out errorCode);
+            return CifCarValidator.AreAllValidContents(isCar: true, contentsToValidate: _luaTables, invokingInstance: this, errorCode: out errorCode);
         }
 
         /// <summary>
@@ -914,7 +914,7 @@ namespace ResourceCore
                 // Status updates are switched off so that resources created while parsing do not
                 // mark a freshly loaded document dirty.
                 _updateStatus = false;
-                ModRes res = new ModRes(table, this);
+                ModRes res = new ModRes(table, this, null);
                 bool add = AddResource(res);
                 _updateStatus = true;
                 return add;
