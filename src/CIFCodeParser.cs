@@ -352,6 +352,7 @@ namespace ResourceCore
             string[] nChopArray = code.Split(separators, StringSplitOptions.None);
             var commentFound = false;
             var multiLineCommentFound = false;
+            var insideQuotes = false;
 
             int currentIndex = 0;
             for (int index = 0; index < nChopArray.Length; index++)
@@ -426,11 +427,14 @@ namespace ResourceCore
                     }
 
                     formattedCode.Append(item);
-                    AppendSeparator(formattedCode, seperatorFound);
+                    // An odd number of quotes opens or closes a quoted string, which stays on its
+                    // line; a quote left open ends with the source line.
+                    insideQuotes = (insideQuotes ^ (item.Split('"').Length % 2 == 0)) && "\r" != seperatorFound && "\n" != seperatorFound;
+                    AppendSeparator(formattedCode, seperatorFound, insideQuotes);
 
                     // A newline goes before the next piece when it is an assignment or a block
                     // comment, so that each field lands on its own line.
-                    if (index < nChopArray.Length - 1)
+                    if (index < nChopArray.Length - 1 && !insideQuotes)
                     {
                         if (nChopArray[index + 1].Trim().StartsWith(ResourceConst.MultiLineCommentStart) ||
                             (!nChopArray[index + 1].Trim().StartsWith(ParserConst.LineCommentStart) &&

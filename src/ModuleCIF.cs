@@ -1735,7 +1735,7 @@ namespace ResourceCore
                         string fileTocheck;
                         foreach (string file in _includeFiles)
                         {
-                            fileTocheck = fullPath + "\\" + file;
+                            fileTocheck = Path.Combine(fullPath, file);
                             if (System.IO.File.Exists(fileTocheck))
                             {
                                 reallyDelete = false;

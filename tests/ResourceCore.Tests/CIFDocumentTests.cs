@@ -56,5 +56,95 @@ namespace ResourceCore.Tests
                 Assert.False(doc.IsDirty);
             }
         }
+
+        [Fact]
+        public void Load_RefusesDuplicateIdsAndUnknownExtensions()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                CIFDocument duplicate = new CIFDocument();
+                Assert.False(duplicate.LoadXmlString(
+                    "ModRsc { id = 16, name = \"A\", type = 1, data = UTF16_EncString(\"a\") }\n" +
+                    "ModRsc { id = 0x10, name = \"B\", type = 1, data = UTF16_EncString(\"b\") }\n", "dup.car"));
+                Assert.Equal(string.Format(Resources.msgDuplicateID, "0x10", "1"), Assert.Single(duplicate.Errors));
+
+                CIFDocument text = new CIFDocument();
+                Assert.False(text.Load(folder.Write("notes.txt", "ModRsc {}")));
+                Assert.Equal(Resources.msgInvalidExtension, Assert.Single(text.Errors));
+            }
+        }
+
+        [Fact]
+        public void EditAndSave_RewritesTablesAndLoadsBack()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                string path = folder.Write("app.car", Script);
+                CIFDocument doc = new CIFDocument();
+                Assert.True(doc.Load(path));
+
+                Assert.Equal(1002, doc.NextAvailableId(1));
+                ModRes added = (ModRes)doc.GetResource(1, doc.NextAvailableId(1));
+                Assert.Equal("IDS_STRING_1002", added.Name);
+                Assert.True(doc.IsDirty);
+                added.Source = "text";
+                added.Encoding = "UTF-8";
+                added.Data = "Bye";
+                added.Comment = "farewell";
+                ModRes hello = (ModRes)doc.GetResource(1, 1001);
+                hello.Name = "IDS_GREETING";
+                ModRes logo = (ModRes)doc.GetResource(6, 5001);
+                logo.MimeType = "image/gif";
+                logo.Data = Path.Combine(folder.Path, "art", "logo.gif");
+                Assert.True(doc.DeleteResource(20480, 6001));
+                Assert.False(doc.DeleteResource(20480, 6001));
+
+                string code = doc.GetXml();
+                Assert.Contains("UTF8_EncString(\"Bye\")", code);
+                Assert.Contains("--farewell", code);
+                Assert.DoesNotContain("IDB_BLOB", code);
+
+                string saved = Path.Combine(folder.Path, "saved.car");
+                doc.Save(saved);
+                Assert.False(doc.IsDirty);
+                Assert.Contains("BytesOfFile(\"" + Path.Combine("art", "logo.gif") + "\")", File.ReadAllText(saved));
+
+                CIFDocument reloaded = new CIFDocument();
+                Assert.True(reloaded.Load(saved), string.Join("|", reloaded.Errors));
+                Assert.Equal(new List<ushort> { 1, 6 }, reloaded.GetTypes());
+                Assert.Equal("Bye", reloaded.GetData(1, 1002));
+                Assert.Equal("UTF-8", ((ModRes)reloaded.GetResource(1, 1002)).Encoding);
+                Assert.Equal("IDS_GREETING", reloaded.GetResource(1, 1001).Name);
+                Assert.Equal("image/gif", ((ModRes)reloaded.GetResource(6, 5001)).MimeType);
+                Assert.Empty(reloaded.GetIds(20480));
+            }
+        }
+
+        [Fact]
+        public void AreAllResourcesValid_ChecksFieldsNamesAndPrivileges()
+        {
+            string errorCode;
+            Assert.True(Loaded(Script).AreAllResourcesValid(out errorCode), errorCode);
+
+            Assert.False(Loaded("ModRsc {\n    id = 1,\n    name = \"A\",\n    data = \"x\",\n}\n").AreAllResourcesValid(out errorCode));
+            Assert.Equal(string.Format(Resources.msgFieldMissing, "type", "ModRsc"), errorCode);
+
+            Assert.False(Loaded("ModRsc {\n    id = 1,\n    name = \"A\",\n    type = 1,\n    data = \"x\",\n    colour = 3,\n}\n").AreAllResourcesValid(out errorCode));
+            Assert.Equal(Resources.msgInvalidResourceFields, errorCode);
+
+            Assert.True(Loaded("PrivLevel { AEEPRIVID_PLFile, 0x0002 }\n").AreAllResourcesValid(out errorCode), errorCode);
+            Assert.False(Loaded("PrivLevel { AEEPRIVID_PLFile, AEEPRIVID_Unknown }\n").AreAllResourcesValid(out errorCode));
+            Assert.Equal(Resources.msgInvalidEntriesInPrivLevel, errorCode);
+
+            Assert.False(Loaded("ModRsc {\n    id = 1,\n    name = IDS_A,\n    type = 1,\n    data = \"x\",\n}\n").AreAllResourcesValid(out errorCode));
+            Assert.Equal(string.Format(Resources.msgFieldValueInvalid, "name", "ModRsc"), errorCode);
+        }
+
+        private static CIFDocument Loaded(string code)
+        {
+            CIFDocument doc = new CIFDocument();
+            Assert.True(doc.LoadXmlString(code, "test.car"), string.Join("|", doc.Errors));
+            return doc;
+        }
     }
 }
