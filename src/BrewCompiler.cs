@@ -21,6 +21,14 @@ namespace ResourceCore
 
         #region Public construction and properties
 
+        /// <summary>
+        /// Registers the code pages of the KSC5601, S-JIS and GB2312 string encodings once.
+        /// </summary>
+        static BrewCompiler()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public BrewCompiler()
         {
             _errors = new List<string>();
@@ -413,7 +421,7 @@ namespace ResourceCore
                         string outputFileName = Path.GetFileName(OutputFile);
                         // A relative OutputFile keeps only its file name and is moved into the
                         // input's directory. Any subfolders in the relative path are dropped.
-                        OutputFile = inputDirectory + "\\" + outputFileName;
+                        OutputFile = Path.Combine(inputDirectory, outputFileName);
                     }
                 }
                 catch (ArgumentException ex)
@@ -448,9 +456,9 @@ namespace ResourceCore
               {
                  p.Start();
                  string output = p.StandardOutput.ReadToEnd();
-                 // Only the first line of the version output is kept; an output starting with CRLF
-                 // is returned whole.
-                 int index = output.IndexOf("\r\n");
+                 // Only the first line of the version output is kept; an output starting with a
+                 // line break is returned whole.
+                 int index = output.IndexOfAny(new char[] { '\r', '\n' });
                  if(index > 0)
                  {
                      output = output.Remove(index);
@@ -723,7 +731,7 @@ namespace ResourceCore
             try
             {
                 string currentPath = Path.GetDirectoryName(SystemUtilities.GetExePath());
-                tempPath = String.Format("{0}\\{1}", currentPath, CifcExe);
+                tempPath = Path.Combine(currentPath, CifcExe);
                 parentDirectoryInfo = Directory.GetParent(tempPath);
 
                 if (!String.IsNullOrEmpty(tempPath))
@@ -790,7 +798,7 @@ namespace ResourceCore
 
             if (Directory.Exists(directory))
             {
-                string tempFile = directory + "\\" + "Temp_" + Guid.NewGuid() + ".TMP";
+                string tempFile = Path.Combine(directory, "Temp_" + Guid.NewGuid() + ".TMP");
                 try
                 {
                     File.WriteAllText(tempFile, "Test");
@@ -876,13 +884,13 @@ namespace ResourceCore
         /// <summary>
         /// Rewrites selected table types into script form. Hex numeric fields are turned into
         /// decimal, trailing commas are removed from ACL paths, and data fields are decoded. Fields
-        /// are split on CR and LF separately, so CRLF produces empty entries; these are re-emitted
-        /// as single newlines to keep the line structure. Returns true only if a PrivLevel table
-        /// matched a named privilege.
+        /// are split on the line breaks that the parser joined them with, and joined back with the
+        /// same, so each field keeps its own line. Returns true only if a PrivLevel table matched
+        /// a named privilege.
         /// </summary>
         private bool FormatTable(ref List<LuaTable> tables)
         {
-            char[] seperator = Environment.NewLine.ToCharArray();
+            string[] seperator = new string[] { Environment.NewLine };
             bool resultFlag = false;
 
 
@@ -896,8 +904,7 @@ namespace ResourceCore
                     || string.Equals(table.Type, "FIFO_ACL_Grant")
                     || string.Equals(table.Type, "SysRsc"))
                 {
-                    string[] fields = table.TableCode.Split((seperator));
-                    string formattedTableCode = string.Empty;
+                    string[] fields = table.TableCode.Split(seperator, StringSplitOptions.None);
                     for (int index = 0; index < fields.Length; index++)
                     {
                         string[] field = fields[index].Split(new[] { '=' });
@@ -947,18 +954,9 @@ namespace ResourceCore
                                 }
                             }
                         }
-
-                        if (string.IsNullOrEmpty(fields[index]))
-                        {
-                            formattedTableCode += Environment.NewLine;
-                        }
-                        else
-                        {
-                            formattedTableCode += fields[index];
-                        }
                     }
 
-                    tables[count].TableCode = formattedTableCode;
+                    tables[count].TableCode = string.Join(Environment.NewLine, fields);
                 }
                 else if (string.Equals(table.Type, "PrivLevel"))
                 {
@@ -1179,7 +1177,7 @@ namespace ResourceCore
                     if (byteData != null)
                     {
                         string fileName = "Temp_" + Guid.NewGuid();
-                        fileName = Path.GetDirectoryName(OutputFile) + "\\" + fileName + extension;
+                        fileName = Path.Combine(Path.GetDirectoryName(OutputFile), fileName + extension);
                         BinaryWriter writer = new BinaryWriter(File.OpenWrite(fileName));
                         writer.Write(byteData);
                         writer.Flush();

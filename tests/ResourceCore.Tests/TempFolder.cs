@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using Xunit;
+
+// The library changes the process's current folder while it compiles and reads modules.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ResourceCore.Tests
 {
