@@ -1018,7 +1018,8 @@ namespace ResourceCore
 								strAppEnc = EncodingUtil.GetEncodingFunctionFromValue(appEncoding) + "(";
 							}
 
-							data = "\n\tdata =" + strAppEnc + "\"" + data + "\"),";
+							// A file string is a BytesOfFile call and goes in unquoted.
+							data = "\n\tdata =" + strAppEnc + (hasAttribMimeType ? data + ")," : "\"" + data + "\"),");
 
 							break;
 

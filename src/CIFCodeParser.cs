@@ -432,13 +432,13 @@ namespace ResourceCore
                     insideQuotes = (insideQuotes ^ (item.Split('"').Length % 2 == 0)) && "\r" != seperatorFound && "\n" != seperatorFound;
                     AppendSeparator(formattedCode, seperatorFound, insideQuotes);
 
-                    // A newline goes before the next piece when it is an assignment or a block
-                    // comment, so that each field lands on its own line.
+                    // A newline goes before the next piece when it is an assignment (an "=" before
+                    // any quote) or a block comment, so that each field lands on its own line.
                     if (index < nChopArray.Length - 1 && !insideQuotes)
                     {
                         if (nChopArray[index + 1].Trim().StartsWith(ResourceConst.MultiLineCommentStart) ||
                             (!nChopArray[index + 1].Trim().StartsWith(ParserConst.LineCommentStart) &&
-                            nChopArray[index + 1].Trim().Contains("=")))
+                            nChopArray[index + 1].Split('"')[0].Contains("=")))
                         {
                             formattedCode.Append((formattedCode.ToString().EndsWith(System.Environment.NewLine)) ?
                                 ParserConst.EmptyString : System.Environment.NewLine);

@@ -17,6 +17,7 @@ namespace ResourceCore.Tests
             string[] lines = code.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
 
             Assert.Equal(new[] { "ModRsc {", "id = 26,", "type = 1,", "data = UTF8_EncString(\"name1=a;name2=b\")", "}" }, lines);
+            Assert.Contains("data = EncStringRscData(0x02,\"a=b\")", CIFCodeParser.FormatCode("ModRsc { data = EncStringRscData(0x02,\"a=b\") }"));
         }
 
         [Fact]
