@@ -217,6 +217,7 @@ namespace ResourceCore.Tests
                 Assert.True(module.RemoveDependency(new Dependency("AEECLSID_OTHER", string.Empty)));
                 Assert.True(module.RemoveAccessControl(module.AccessControls[1]));
                 Assert.True(module.RemoveLegacyPrivilege(new Privilege("AEEPRIVID_PLWeb", string.Empty)));
+                Assert.True(module.RemoveSystemResource(module.SystemResource[0]));
                 Assert.True(module.RemoveApplet(applet));
                 Assert.False(module.RemoveApplet(applet));
 
@@ -251,8 +252,10 @@ namespace ResourceCore.Tests
                 Assert.Equal("  -  gone\n  -  nowhere.bid\n", invalid);
 
                 folder.Write(Path.Combine("inc", "there.bid"), "#define AEECLSID_X 0x1\n");
-                ModuleCIF found = Read(folder.Write("found.cif", "include \"there.bid\"\n-- Include Directory = inc\n"));
+                ModuleCIF found = Read(folder.Write("found.cif", "include \"there.bid\"\n-- Include Directory = inc\nMY_CLASS = 0x2 --Declare\n" +
+                    "Class { classid = AEECLSID_X, }\nClass { classid = MY_CLASS, }\n"));
                 Assert.True(found.AreAllIncludePathsReachable(out invalid), invalid);
+                Assert.Equal(new[] { "0x1", "0x2" }, found.ExportedClasses.Select(c => c.CLSID));
             }
         }
 
