@@ -214,7 +214,7 @@ namespace ResourceCore
                         try
                         {
                             //Create the Hearder file path if not exist.
-                            if (!Directory.Exists(Path.GetDirectoryName(HeaderFile)))
+                            if (!String.IsNullOrEmpty(Path.GetDirectoryName(HeaderFile)) && !Directory.Exists(Path.GetDirectoryName(HeaderFile)))
                             {
                                 Directory.CreateDirectory(Path.GetDirectoryName(HeaderFile));
                             }
@@ -410,7 +410,7 @@ namespace ResourceCore
                     directory = currentDirectory;
                 }
 
-                OutputFile = Path.Combine(directory, Path.GetFileNameWithoutExtension(InputFile) + outputExtension);
+                OutputFile = Path.Combine(Path.GetFullPath(directory), Path.GetFileNameWithoutExtension(InputFile) + outputExtension);
             }
             else
             {
@@ -433,9 +433,9 @@ namespace ResourceCore
 
             if (String.IsNullOrEmpty(HeaderFile))
             {
-                // Replace swaps every occurrence of the extension text in the path, not only the
-                // suffix. For example, "x.bar" becomes "x_res.h".
-                HeaderFile = OutputFile.Replace(outputExtension, "_res.h");
+                // The output's extension, whatever it is, gives way to "_res.h". For example, "x.bar"
+                // becomes "x_res.h".
+                HeaderFile = Path.ChangeExtension(OutputFile, null) + "_res.h";
             }
 
             return validationResult;
@@ -501,7 +501,9 @@ namespace ResourceCore
                 string currentDirectory = Directory.GetCurrentDirectory();
                 string arguments = string.Empty;
 
-                string inputFileDirectory = Path.GetDirectoryName(InputFile);
+                // The folder is taken in full, since relative paths would be read from the input
+                // folder once it is the current one.
+                string inputFileDirectory = Path.GetDirectoryName(Path.GetFullPath(InputFile));
                 if (!String.IsNullOrEmpty(inputFileDirectory) &&
                     (currentDirectory != Path.GetFullPath(inputFileDirectory)))
                 {
@@ -520,6 +522,8 @@ namespace ResourceCore
 
                 if (!HasWritePermission(outputDirectory))
                 {
+                    Directory.SetCurrentDirectory(currentDirectory);
+                    Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
 
@@ -533,11 +537,11 @@ namespace ResourceCore
 
                 if (InputFile.EndsWith(".car", StringComparison.OrdinalIgnoreCase))
                 {
-                    cifProcess.StartInfo.Arguments = InputFile + " -bar " + outFileString;
+                    cifProcess.StartInfo.Arguments = "\"" + InputFile + "\" -bar " + outFileString;
                 }
                 else
                 {
-                    cifProcess.StartInfo.Arguments = InputFile + " -mif " + outFileString;
+                    cifProcess.StartInfo.Arguments = "\"" + InputFile + "\" -mif " + outFileString;
                 }
                 
                 string message;
@@ -630,6 +634,8 @@ namespace ResourceCore
 
                 if (!HasWritePermission(outputDirectory))
                 {
+                    Directory.SetCurrentDirectory(currentDirectory);
+                    Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
 
@@ -1255,7 +1261,7 @@ namespace ResourceCore
             {
                 // A leading backslash is added so that the loop below can treat the whole string
                 // as one segment. isByteCharactor records this so that the added backslash is not
-                // read as an escape.
+                // read as an escape or as the start of a decimal byte.
                 data = '\\' + data;
                 isByteCharactor = false;
             }
@@ -1288,7 +1294,7 @@ namespace ResourceCore
                     terminatorOffset = data.IndexOf('\\', seperatorOffset + 2);
                     endOfValue = terminatorOffset - seperatorOffset;
                 }
-                else if ((3 <= endOfValue) || (3 <= data.Length - (seperatorOffset + 1)))
+                else if ((isByteCharactor || 0 != seperatorOffset) && ((3 <= endOfValue) || (3 <= data.Length - (seperatorOffset + 1))))
                 {
                     tempData = data.Substring(seperatorOffset + 1, 3);
                     byte nativeByte = 0;
@@ -1524,10 +1530,10 @@ namespace ResourceCore
                     convertedValue = string.Format("{0:x2}{1}", singleByte, convertedValue);
                 }
 
-                // An all-zero value trims to an empty string and is written as " 0x".
+                // An all-zero value keeps one zero and is written as " 0x0".
                 if (convertedValue.StartsWith("0"))
                 {
-                    convertedValue = convertedValue.TrimStart(new[] { '0' });
+                    convertedValue = convertedValue.TrimStart(new[] { '0' }).PadLeft(1, '0');
                 }
                 convertedValue = " 0x" + convertedValue;
                 data = data.Replace(formatedData, convertedValue);
@@ -1543,12 +1549,12 @@ namespace ResourceCore
        
         private bool FormatPrivLevelDetails(ref string data)
         {
-            // Greedy decomposition of a combined privilege bitmask into named privileges.
-            // Privileges are taken from largest value down; each whose value fits is subtracted
+            // Decomposition of a combined privilege bitmask into named privileges. Privileges are
+            // taken from largest value down; each whose bits are all set in the mask is subtracted
             // and its name is prepended. For example, with privileges of 0x10 and 0x02 and a mask
-            // of 0x19, 0x10 is taken, leaving 0x09, and 0x02 is taken, leaving 0x07. Whatever
-            // remains is appended as hex, so the result is "0x02-name, 0x10-name, 0x07". Returns
-            // true if at least one name matched; the caller then emits the privilege include line.
+            // of 0x19, 0x10 is taken, leaving 0x09, and 0x02 is not in it. Whatever remains is
+            // appended as hex, so the result is "0x10-name, 0x09". Returns true if at least one
+            // name matched; the caller then emits the privilege include line.
             bool result = false;
 
             int separatorIndex = data.IndexOf('{');
@@ -1560,13 +1566,13 @@ namespace ResourceCore
                 int privValue = StringUtilities.GetValueFromString(valueToChange);
 
                 List<Privilege> privilegeList = ModuleBuitInItems.GetBrewPrivileges();
-                // The sort must run largest first for the greedy subtraction above to work.
+                // The sort runs largest first, so a combined privilege such as 0xffff is taken whole.
                 privilegeList.Sort(ComparePrivileges);
                 StringBuilder formattedString = new StringBuilder();
                 foreach (Privilege privilege in privilegeList)
                 {
                         int resultsave = StringUtilities.GetValueFromString(privilege.PrivilegeCLSID);
-                        if (resultsave <= privValue)
+                        if ((resultsave & privValue) == resultsave)
                         {
                             privValue = privValue - resultsave;
                             formattedString.Insert(0, privilege.PrivilegeName + ", ");

@@ -47,6 +47,8 @@ namespace ResourceCore
 					// directory, so that relative paths are processed from there.
 					string strCurrentDirectory = Directory.GetCurrentDirectory();
 					string strOutputDirectory = Path.GetDirectoryName(inputPath);
+					// A relative output path is the caller's, so it is fixed before the change.
+					outputPath = Path.GetFullPath(outputPath);
 
 					if(string.IsNullOrEmpty(strOutputDirectory) == false)
 					{
@@ -364,10 +366,10 @@ namespace ResourceCore
 
 					List<string> processedFlags = new List<string>();
 
-					XmlNode flagsNode = XmlUtility.FindFirstNodeNamed(childNode, "flags");
+					// An applet without a flags element gets an empty one, so it converts with no
+					// extra flags.
+					XmlNode flagsNode = XmlUtility.FindFirstNodeNamed(childNode, "flags") ?? childNode.OwnerDocument.CreateElement("flags");
 
-					// flagsNode is used without a null check, so an applet without a flags element
-					// throws here and the whole conversion fails.
 					foreach (XmlNode flagNode in flagsNode)
 					{
 						int currentflag = 0;
@@ -921,24 +923,28 @@ namespace ResourceCore
 							{
 								type = 3;
 								hasAttribMimeType = false;
-
-								// Convert to bytes with escape \ in front of bytes
-								int j = 0;
-								StringBuilder stringData = new StringBuilder();
-								// Hex text is read two digits at a time into Lua decimal escapes,
-								// e.g. "0A41" becomes "\10\65"; an odd length or whitespace makes
-								// Substring or Convert.ToByte throw.
-								while (j < data.Length)
-								{
-									stringData.Append(@"\");
-									byte byteData = Convert.ToByte(data.Substring(j, 2), 16);
-									stringData.Append(byteData.ToString());
-									j = j + 2;
-								}
-								data = stringData.ToString();
 							}
 						}
 					}
+				}
+
+				// Hex data, named by the source attribute or by a hex element, is converted to
+				// bytes with escape \ in front of bytes
+				if (3 == type && !String.Equals(data, "not found") && (String.Equals(dataSource, "hex") || String.Equals(dataSource, "not found")))
+				{
+					int j = 0;
+					StringBuilder stringData = new StringBuilder();
+					// Hex text is read two digits at a time into Lua decimal escapes, e.g. "0A41"
+					// becomes "\10\65"; an odd length or whitespace makes Substring or
+					// Convert.ToByte throw.
+					while (j < data.Length)
+					{
+						stringData.Append(@"\");
+						byte byteData = Convert.ToByte(data.Substring(j, 2), 16);
+						stringData.Append(byteData.ToString());
+						j = j + 2;
+					}
+					data = stringData.ToString();
 				}
 
 
@@ -1069,8 +1075,9 @@ namespace ResourceCore
 				xmlString = xmlString.Substring(0, 126) + "..." + xmlString.Substring(xmlString.Length - 126);
 			}
 
-			// The node is echoed inside a Lua block comment, so a "]]" inside the node's XML ends
-			// the comment early and the remainder is read as script.
+			// The node is echoed inside a Lua block comment; a space goes between two closing
+			// brackets, so the node's XML cannot end the comment early.
+			xmlString = Regex.Replace(xmlString, @"\](?=\])", "] ");
 			cifDocument += "--[[";
 			cifDocument += xmlString;
 			cifDocument += "--]]\n\n";

@@ -36,6 +36,13 @@ namespace ResourceCore.Tests
                 string mif = Path.Combine(folder.Path, "app.mif");
                 Assert.Equal(Cif, File.ReadAllText(mif));
                 Assert.Contains(string.Format(Resources.msgCompileOutFileName, mif), compiler.Errors);
+
+                folder.Write(Path.Combine("sub", "my app.cif"), Cif);
+                BrewCompiler relative = new BrewCompiler();
+                relative.InputFile = Path.Combine("sub", "my app.cif");
+                relative.AddIncludePath(Path.Combine(folder.Path, "inc"));
+                Assert.True(InFolder(folder, relative.Compile), string.Join("|", relative.Errors));
+                Assert.True(File.Exists(Path.Combine(folder.Path, "sub", "my app.mif")));
             }
         }
 
@@ -141,6 +148,32 @@ namespace ResourceCore.Tests
                 Assert.True(compiler.Compile(), string.Join("|", compiler.Errors));
                 Assert.Equal(Path.Combine(folder.Path, "renamed.bar"), compiler.OutputFile);
                 Assert.True(File.Exists(Path.Combine(folder.Path, "renamed_res.h")));
+
+                BrewCompiler upper = new BrewCompiler();
+                upper.InputFile = Path.Combine(folder.Path, "pack.car");
+                upper.OutputFile = Path.Combine(folder.Path, "upper.BAR");
+                upper.HeaderFile = "bare_res.h";
+                upper.AddIncludePath(folder.Path);
+                Assert.True(InFolder(folder, upper.Compile), string.Join("|", upper.Errors));
+                Assert.StartsWith("ModRsc", File.ReadAllText(Path.Combine(folder.Path, "upper.BAR")));
+                Assert.True(File.Exists(Path.Combine(folder.Path, "bare_res.h")));
+            }
+        }
+
+        /// <summary>
+        /// Runs a call with the test's folder as the current folder.
+        /// </summary>
+        internal static bool InFolder(TempFolder folder, System.Func<bool> call)
+        {
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder.Path);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
             }
         }
 
@@ -154,7 +187,8 @@ namespace ResourceCore.Tests
                     "ModRsc {\n   id = 6002,\n   type = 20480,\n   name = \"IDB_TEXT\",\n   data = \"\\002\\072\\105\",\n}\n" +
                     "ModRsc {\n   id = 6003,\n   type = 20480,\n   name = \"IDB_WIDE\",\n   data = \"\\255\\001\\072\\000\",\n}\n" +
                     "ModRsc {\n   id = 1001,\n   type = 1,\n   name = \"IDS_KOREAN\",\n   data = \"\\254\\254\\176\\161\",\n}\n" +
-                    "PrivLevel { 0x82 }\n");
+                    "ModRsc {\n   id = 6004,\n   type = 20480,\n   name = \"IDB_DIGITS\",\n   data = \"123\\001\",\n}\n" +
+                    "PrivLevel { 0x92 }\n");
                 BrewCompiler compiler = new BrewCompiler();
                 compiler.InputFile = bar;
 
@@ -164,7 +198,8 @@ namespace ResourceCore.Tests
                 Assert.Contains("data = UTF8_EncString(\"Hi\"),", lines);
                 Assert.Contains("data = \"\\255\\1\\72\\0\",", lines);
                 Assert.Contains("data = EUC_KR_EncString(\"\uAC00\"),", lines);
-                Assert.Contains("PrivLevel { AEEPRIVID_PLNetwork, AEEPRIVID_PLPosLocation }", lines);
+                Assert.Contains("data = \"\\49\\50\\51\\1\",", lines);
+                Assert.Contains("PrivLevel { AEEPRIVID_PLNetwork, AEEPRIVID_PLPosLocation, 0x10 }", lines);
             }
         }
     }

@@ -95,6 +95,17 @@ namespace ResourceCore.Tests
                 Assert.Contains("perms =\"rw/\",", lines);
                 Assert.Single(lines, l => l == "Notifier {");
                 Assert.Single(lines, l => l == "0x0100B000,");
+
+                folder.Write(Path.Combine("in", "small.brx"), @"<module>
+  <binaries><binary name=""IDB_SOURCE"" id=""6002"" source=""hex""><data>0A41</data></binary></binaries>
+  <strings encoding=""UTF-8""><string name=""IDS_BRACKETS"" id=""1004""><text>a]]b</text></string></strings>
+  <brewmif><applets><applet baseid=""40"" clsid=""0x0100A009""><type>game</type></applet></applets></brewmif>
+</module>");
+                Assert.True(BrewCompilerTests.InFolder(folder, () => new BrxMfxConverter().ConvertLegacy(Path.Combine("in", "small.brx"), "small.car")));
+                string small = File.ReadAllText(Path.Combine(folder.Path, "small.car"));
+                Assert.Contains("data =\"\\10\\65\"", small);
+                Assert.Contains("a] ]b</text>", small);
+                Assert.Contains("appletid =0x0100A009,", small);
             }
         }
 
