@@ -268,14 +268,15 @@ namespace ResourceCore
                             if (-1 == index)
                             {
                                 string stringChar = String.Empty;
-                                // A groups list spanning several lines is joined up to the line
-                                // holding "}"; that closing line itself is not appended, and its
-                                // brace is not counted in cycle. Input with no closing brace runs
-                                // past the end of the array.
+                                // A groups list spanning several lines is joined up to and
+                                // including the line holding "}", whose brace is not counted in
+                                // cycle. Input with no closing brace runs past the end of the
+                                // array.
                                 while (!(stringChar = lines[++i]).Contains("}"))
                                 {
                                     groupString += stringChar.Trim();
                                 }
+                                groupString += stringChar.Trim();
                             }
                             int indexOn = groupString.IndexOf('{');
                             if (indexOn > -1)

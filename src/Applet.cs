@@ -380,6 +380,12 @@ namespace ResourceCore
                         {
                             startPosition = line.IndexOf('=') + 1;
                             endPosition = line.IndexOf(',',startPosition);
+                            // The table's last entry may have no comma; its value runs to the
+                            // line end.
+                            if (-1 == endPosition)
+                            {
+                                endPosition = line.TrimEnd().Length;
+                            }
                             length = endPosition - startPosition;
                         }
                         if (field.Equals("privs"))
@@ -430,9 +436,9 @@ namespace ResourceCore
                     _appletTable.TableCode += '\n';
                 }
             }
-            // A field not present is appended before the last "}". A comma is first added after
-            // the previous entry so the Lua table stays well formed.
-            if(!isFound)
+            // A field not present is appended before the last "}", unless the value is empty. A
+            // comma is first added after the previous entry so the Lua table stays well formed.
+            if(!isFound && !String.IsNullOrEmpty(value))
             {
                 int index = _appletTable.TableCode.LastIndexOf('}');
                 string searchChars = _appletTable.TableCode.Substring(0, index).TrimEnd();
@@ -611,13 +617,14 @@ namespace ResourceCore
                                 if (-1 == index)
                                 {
                                     string stringChar = String.Empty;
-                                    // A multi-line privs block is joined up to the line holding
-                                    // "}"; that closing line is not appended. Input with no
-                                    // closing brace runs past the end of the array.
+                                    // A multi-line privs block is joined up to and including
+                                    // the line holding "}". Input with no closing brace runs past
+                                    // the end of the array.
                                     while (!(stringChar = lines[++i]).Contains("}"))
                                     {
                                         _privileges += stringChar.Trim();
                                     }
+                                    _privileges += stringChar.Trim();
                                 }
                                 int indexBracket = _privileges.IndexOf('{');
                                 if(indexBracket > -1)

@@ -58,9 +58,10 @@ namespace ResourceCore
                     //checking "{"
                     if (trimedLine.StartsWith(ResourceConst.MultiLineCommentStart))
                     {
+                        // A comment inside an open table keeps the table's type.
                         if (trimedLine.EndsWith(ResourceConst.MultiLineCommentEnd))
                         {
-                            sTableType = ParserConst.MultiLineComment;
+                            sTableType = startNewTable ? sTableType : ParserConst.MultiLineComment;
                         }
                         else
                         {
@@ -73,7 +74,7 @@ namespace ResourceCore
                                 trimedLine = line.Trim();
                                 if (trimedLine.EndsWith(ResourceConst.MultiLineCommentEnd))
                                 {
-                                    sTableType = ParserConst.MultiLineComment;
+                                    sTableType = startNewTable ? sTableType : ParserConst.MultiLineComment;
                                     break;
                                 }
                             }
@@ -304,6 +305,7 @@ namespace ResourceCore
                         if (string.Equals(sTableType, ParserConst.MultiLineComment))
                         {
                             table.Type = ParserConst.MultiLineComment;
+                            sTableType = ResourceConst.ResourceTypeUndefined;
                         }
                         else
                         {
@@ -476,7 +478,7 @@ namespace ResourceCore
             // The separator is skipped when the output already ends with it, so repeated
             // separators collapse into one.
             formattedCode.Append(formattedCode.ToString().TrimEnd(new char[] { ParserConst.CharWhiteSpace }).EndsWith(used) ?
-                ParserConst.EmptyString : separator);
+                ParserConst.EmptyString : used);
 
             if (!ignoreBracketHandling && ResourceConst.OpenBrace.Equals(separator))
             {

@@ -940,10 +940,12 @@ namespace ResourceCore
                 {
                     int res1 = 0;
                     int res2 = 0;
+                    bool isNumeric = false;
                     try
                     {
                         res1 = StringUtilities.GetValueFromString(resource.ID);
                         res2 = StringUtilities.GetValueFromString(best.ID);
+                        isNumeric = true;
                     }
                     catch
                     {
@@ -951,7 +953,7 @@ namespace ResourceCore
 
                     // A duplicate is a case-insensitive match on the ID text, or the same parsed
                     // numeric value. For example, "0x10" and "16" clash if both parse to 16.
-                    if (string.Equals(best.ID, resource.ID, StringComparison.OrdinalIgnoreCase) || res1 == res2)
+                    if (string.Equals(best.ID, resource.ID, StringComparison.OrdinalIgnoreCase) || (isNumeric && res1 == res2))
                     {
                         // Rejecting the duplicate also stops ProcessCIF, so the load reports
                         // failure.

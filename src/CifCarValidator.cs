@@ -299,20 +299,20 @@ namespace ResourceCore
                 }
 
                 string val = fieldLine.Substring(equalsIndex + 1, fieldLine.Length - (equalsIndex + 1)).Trim();
-                // A value made of a lone comma counts as empty, as in "name = ,".
-                if (0 >= val.Length || (1 == val.Length && ',' == val[0]))
-                {
-                    //This is case where we have field but no value for it
-                    //It may be like "name ="
-                    return false;
-                }
-
                 int commentIndex = val.IndexOf("--");
                 if (-1 < commentIndex)
                 {
                     //Check if it is a comment
                     //For instance name = 0x110 --comments
                     val = val.Remove(commentIndex).Trim();
+                }
+
+                // A value made of a lone comma counts as empty, as in "name = ,".
+                if (0 >= val.Length || (1 == val.Length && ',' == val[0]))
+                {
+                    //This is case where we have field but no value for it
+                    //It may be like "name ="
+                    return false;
                 }
 
                 // Trailing commas are stripped only after any comment has been removed, so "0x1,
@@ -538,13 +538,13 @@ namespace ResourceCore
                     if (invokingInstance is ModuleCIF)
                     {
                         ModuleCIF module = invokingInstance as ModuleCIF;
-                        if (module.Declarations.ContainsKey(priv))
+                        if (module.Declarations.ContainsKey(priv.Trim()))
                         {
-                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.Declarations[priv]);
+                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.Declarations[priv.Trim()]);
                         }
-                        else if(module.LocalDeclarations.ContainsKey(priv))
+                        else if(module.LocalDeclarations.ContainsKey(priv.Trim()))
                         {
-                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.LocalDeclarations[priv]);
+                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.LocalDeclarations[priv.Trim()]);
                         }
                     }
                 }

@@ -203,6 +203,9 @@ namespace ResourceCore
             // zero or several '=' signs is skipped.
             string[] Split1 = code.Split('\n');
             bool isStructurallyAcceptable = false;
+            // The optional fields are cleared first, so a table without them reads as unset.
+            _isPrivileged = false;
+            _newFunc = string.Empty;
             for (int i = 0; i < Split1.Length; i++)
             {
                 // If Empty or a comment, just move on.
@@ -349,7 +352,7 @@ namespace ResourceCore
                     endIndex = str.IndexOf('\r', beginIndex);
                     if (-1 == endIndex)
                     {
-                        endIndex = str.LastIndexOf('}', beginIndex);
+                        endIndex = str.IndexOf('}', beginIndex);
                     }
                     if (-1 == endIndex)
                     {

@@ -212,8 +212,8 @@ namespace ResourceCore
 
             if(!fieldFound)
             {
-                // A missing field goes in before the last '}'; no comma is added to the line
-                // before it, so the previous entry must already end with one.
+                // A missing field goes in before the last '}'; a comma is first added after the
+                // previous entry when it has none.
                 int beginIndex = _fsQuotaTable.TableCode.LastIndexOf('}');
                 string toInser = null;
 
@@ -228,6 +228,12 @@ namespace ResourceCore
 
                 if (toInser != null)
                 {
+                    string previous = _fsQuotaTable.TableCode.Substring(0, beginIndex).TrimEnd();
+                    if (!previous.EndsWith(",") && !previous.EndsWith("{"))
+                    {
+                        _fsQuotaTable.TableCode = _fsQuotaTable.TableCode.Insert(previous.Length, ",");
+                        beginIndex++;
+                    }
                     _fsQuotaTable.TableCode = _fsQuotaTable.TableCode.Insert(beginIndex, toInser);
                 }
             }

@@ -55,7 +55,7 @@ namespace ResourceCore
         public LuaTable LegacyPrivilegeLuaTable
         {
             get { return _luaTable; }
-            set { _luaTable = value; FromCodeToObject(value.TableCode); }
+            set { _luaTable = value; _privileges.Clear(); FromCodeToObject(value.TableCode); }
         }
 
         #endregion Public Properties
@@ -70,9 +70,9 @@ namespace ResourceCore
             foreach (Privilege item in _privileges)
             {
                 // A privilege counts as already present when its name or its CLSID matches,
-                // ignoring case.
-                if (item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase) ||
-                    item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase))
+                // ignoring case; an empty name or CLSID matches nothing.
+                if ((!String.IsNullOrEmpty(item.PrivilegeName) && item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase)) ||
+                    (!String.IsNullOrEmpty(item.PrivilegeCLSID) && item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase)))
                 {
                     return false;
                 }
@@ -91,8 +91,8 @@ namespace ResourceCore
         {
             foreach (Privilege item in _privileges)
             {
-                if (item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase) ||
-                    item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase))
+                if ((!String.IsNullOrEmpty(item.PrivilegeName) && item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase)) ||
+                    (!String.IsNullOrEmpty(item.PrivilegeCLSID) && item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase)))
                 {
                     // Removing inside the foreach is allowed only because the method returns right
                     // after, before the enumerator moves on.
@@ -126,12 +126,12 @@ namespace ResourceCore
         private void GetLuaTableCode()
         {
             // The table code is always rebuilt from the list, so hand-edited comments or layout in
-            // the old code are lost; only names are written.
+            // the old code are lost; names are written, or the CLSID of a privilege with no name.
             string luaCode = "PrivLevel{\r\n";
             for (int i = 0; i < _privileges.Count; i++)
             {
                 // For example, names A and B give "PrivLevel{\r\n    A,     B\r\n}\r\n".
-                luaCode += "    " + _privileges[i].PrivilegeName;
+                luaCode += "    " + (String.IsNullOrEmpty(_privileges[i].PrivilegeName) ? _privileges[i].PrivilegeCLSID : _privileges[i].PrivilegeName);
                 if (i != _privileges.Count-1)
                 {
                     luaCode += ", ";
@@ -193,8 +193,8 @@ namespace ResourceCore
 
                             if (has0XPrefix && StringUtilities.IsAllHexDigits(temp2))
                             {
-                                // Parsing appends to the existing list without a duplicate check,
-                                // so assigning a new table adds to the earlier entries.
+                                // Parsing appends to the list without a duplicate check; the
+                                // setter clears it before a new table is read.
                                 _privileges.Add(new Privilege(string.Empty, item));
                             }
                             else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.IO;
 using CSCommon;
@@ -362,9 +363,10 @@ namespace ResourceCore
             {
                 string CIFCodeString = code[i];
                 string CIFCodeStringModified = CIFCodeString;
-                // We don't need to do anything for comment lines in the middle of a lua table
+                // Comment lines in the middle of a lua table are kept as they are
                 if (CIFCodeString.Trim().Length >= 2 && CIFCodeString.Trim().StartsWith("--"))
                 {
+                    _modResTable.TableCode += CIFCodeString + "\n";
                     continue;
                 }
 
@@ -401,7 +403,7 @@ namespace ResourceCore
                                         string prefix = EncodingUtil.GetEncodingFunctionFromValue(_encoding);
 
                                         // If the last data is not complete, keep reading...
-                                        if (valueOld.Contains(prefix) && !(valueOld.Trim().EndsWith("),") || valueOld.Trim().EndsWith(")")))
+                                        if ((valueOld.Contains("_EncString") || valueOld.Contains("EncStringRscData")) && !(valueOld.Trim().EndsWith("),") || valueOld.Trim().EndsWith(")")))
                                         {
                                             while (!CIFCodeString.Trim().EndsWith("),") && i < length - 1)
                                             {
@@ -679,8 +681,8 @@ namespace ResourceCore
             }
             catch (Exception)
             {
-                // On a bad hex digit the raw input is returned unchanged.
-                return hexString;
+                // A bad hex digit, like an odd length, leaves only the prefix.
+                return tempVal;
             }
 
             return tempVal;
@@ -765,7 +767,7 @@ namespace ResourceCore
                     continue;
                 }
                 // Get the tokens in CIF file
-                string[] stringSections = CIFCodeString.Split('=');
+                string[] stringSections = CIFCodeString.Split(new char[] { '=' }, 2);
                 if (stringSections.Length >= 2)
                 {
                     // Find the ID
@@ -1036,10 +1038,10 @@ namespace ResourceCore
 
             if (defines != null)
             {
-                foreach (string str in defines.Keys)
+                foreach (string str in defines.Keys.OrderByDescending(key => key.Length))
                 {
-                    // The first key found anywhere in the value is used, so a key that is part of
-                    // a longer name can match first.
+                    // The longest key found anywhere in the value is used, so a key that is part
+                    // of a longer name does not match first.
                     if (value.Contains(str))
                     {
                         int tempValue = StringUtilities.GetValueFromString(defines[str]);

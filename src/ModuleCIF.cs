@@ -1279,6 +1279,9 @@ namespace ResourceCore
             _dependencies = null;
             _accessControls.Clear();
             _legacyPrivileges = null;
+            _fsQuota = null;
+            _hasMaxFiles = false;
+            _hasMaxSpace = false;
 
             List<Notifier> notifiers = new List<Notifier>();
             // Must run before the table loop. GetLuaTables fills _luaTables, the include lists and
@@ -1540,8 +1543,7 @@ namespace ResourceCore
             }
 
             // Second resolution pass for exported classes that are still without a CLSID after the
-            // table loop. Note that the final branch here assigns the class ID name from the list
-            // entry, not its value.
+            // table loop.
             foreach (ExportedClass eclass in _exportedClasses)
             {
                 if (string.IsNullOrEmpty(eclass.CLSID))
@@ -1556,7 +1558,7 @@ namespace ResourceCore
                     }                    
                     else if (_moduleCLSIDs.ContainsKey(eclass.ClsidName))
                     {
-                        eclass.CLSID = _moduleCLSIDs[eclass.ClsidName].ClassIDName;
+                        eclass.CLSID = _moduleCLSIDs[eclass.ClsidName].ClassIDValue;
                     }
                 }
             }
@@ -1589,9 +1591,8 @@ namespace ResourceCore
             CleanUpUnusedIDsFromModuleClassIDList();
             string message = string.Empty;
             
-            // Raised on every load. It throws a NullReferenceException if no handler is
-            // subscribed, so a caller must attach a handler before calling FromCodeToModule.
-            UnusedIncludesStatusChangedEvent( HasUnusedIncludeFiles(out message), message);
+            // Raised on every load, when a handler is subscribed.
+            UnusedIncludesStatusChangedEvent?.Invoke( HasUnusedIncludeFiles(out message), message);
             return true;
         }
         public delegate void UnusedIncludesStatusChangedEventHandler(bool status, string message);
@@ -1640,7 +1641,7 @@ namespace ResourceCore
             {
                 // A class ID is dropped only when no applet, class, dependency, privilege, access
                 // group or system resource still names it. Each removal re-checks the unused
-                // includes and raises the event, which needs a subscriber.
+                // includes and raises the event for any subscriber.
                 if (!IsIDInUse(classIDName))
                 {
                     if (_moduleCLSIDs.ContainsKey(classIDName))
@@ -1649,7 +1650,7 @@ namespace ResourceCore
                         string message = string.Empty;
                         bool status = HasUnusedIncludeFiles(out message);
 
-                        this.UnusedIncludesStatusChangedEvent(status, message);
+                        this.UnusedIncludesStatusChangedEvent?.Invoke(status, message);
                     }
                 }
             }
@@ -1901,9 +1902,9 @@ namespace ResourceCore
                 }
                 catch
                 {
-                    // An exception adds the file to the list but leaves allFine unchanged, so the
-                    // result can be true while the list is not empty.
+                    // An exception adds the file to the list and fails the check.
                     invalidPaths += "  -  " + includeFile + "\n";
+                    allFine = false;
                 }
             }
             return allFine;

@@ -285,11 +285,11 @@ namespace ResourceCore
                         }
                         else
                         {
-                            // With no comma the value runs to the end of the line. The trailing
-                            // '\r' is trimmed off, so it is not counted in the replaced length.
+                            // With no comma the value, with its leading spaces, runs to the end
+                            // of the line. The trailing '\r' is not counted in the replaced length.
                             strTemp = line.Substring(valueStartPosition).Trim();
                             strTemp = strTemp.Trim('\r');
-                            valueLength = strTemp.Length;
+                            valueLength = line.Substring(valueStartPosition).TrimEnd().Length;
 
                         }
                         if (!string.IsNullOrEmpty(strTemp))
@@ -305,10 +305,11 @@ namespace ResourceCore
                     }
                 }
                 this._sysRscTable.TableCode += temp_line;
-                // A '\n' is appended after every line, including the last. Each rewrite therefore
-                // adds one more trailing newline to the text.
+                // A '\n' is appended after every line, including the last; the one after the last
+                // is dropped below, so a rewrite keeps the text's line count.
                 this._sysRscTable.TableCode += "\n";
             }
+            this._sysRscTable.TableCode = this._sysRscTable.TableCode.Remove(this._sysRscTable.TableCode.Length - 1);
             return true;
         }
         /// <summary>

@@ -75,6 +75,23 @@ namespace ResourceCore.Tests
         }
 
         [Fact]
+        public void Load_ReadsSymbolicIdsInnerCommentsAndDataAsWritten()
+        {
+            CIFDocument doc = Loaded(
+                "IDS_BASE = 100 --Declare\n" +
+                "IDS_BASE_EXT = 200 --Declare\n" +
+                "ModRsc { id = IDS_BASE_EXT, name = \"IDS_EXT\", type = 1, data = UTF8_EncString(\"ext\") }\n" +
+                "ModRsc {\n    id = 5001,\n--[[ the logo ]]\n    name = \"IDI_LOGO\",\n    type = 6,\n" +
+                "    data = ImageRscData(\"text/plain\", UTF8_EncString(\"a=b\")),\n}\n" +
+                "ModRsc { id = IDB_FIRST, name = \"IDB_FIRST\", type = 20480, data = \"\\1\" }\n" +
+                "ModRsc { id = IDB_SECOND, name = \"IDB_SECOND\", type = 20480, data = \"\\2\" }\n");
+
+            Assert.Equal(new List<ushort> { 200 }, doc.GetIds(1));
+            Assert.Equal("a=b", doc.GetData(6, 5001));
+            Assert.Equal(2, doc.GetIds(20480).Count);
+        }
+
+        [Fact]
         public void EditAndSave_RewritesTablesAndLoadsBack()
         {
             using (TempFolder folder = new TempFolder())
@@ -118,6 +135,15 @@ namespace ResourceCore.Tests
                 Assert.Equal("image/gif", ((ModRes)reloaded.GetResource(6, 5001)).MimeType);
                 Assert.Empty(reloaded.GetIds(20480));
             }
+
+            CIFDocument lines = Loaded("ModRsc {\n--kept\n    id = 7,\n    name = \"IDS_LINES\",\n    type = 1,\n    data = UTF8_EncString(\"one\ntwo\"),\n}\n");
+            ModRes multiLine = (ModRes)lines.GetResource(1, 7);
+            multiLine.Encoding = "Unicode";
+            multiLine.Name = "IDS_RENAMED";
+            string edited = lines.GetXml();
+            Assert.Contains("--kept", edited);
+            Assert.Contains("UTF16_EncString(\"one\ntwo\"),\n}", edited);
+            Assert.Equal(2, edited.Split("two").Length);
         }
 
         [Fact]

@@ -124,6 +124,10 @@ namespace ResourceCore.Tests
                 Assert.Equal(2048u, module.MaxSpace);
                 Assert.Equal("the main applet", module.ModuleClassIDs["AEECLSID_MYAPP"].Comment);
                 Assert.Contains("unused.bid", Assert.Single(unused));
+
+                CIFDocument unheard = new CIFDocument();
+                Assert.True(unheard.Load(Path.Combine(folder.Path, "app.cif")));
+                Assert.True(((ModuleCIF)unheard.GetModule(Module.ModuleVersionCIF)).FromCodeToModule(unheard.GetXml()));
             }
         }
 
@@ -204,6 +208,47 @@ namespace ResourceCore.Tests
         }
 
         [Fact]
+        public void EditedTables_StayWellFormedWithoutTrailingCommas()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                ModuleCIF module = Read(folder.Write("app.cif",
+                    "Applet {\n    appletid = AEECLSID_MYAPP,\n    resbaseid = 20,\n    flags = 0x10\n}\n" +
+                    "SysRsc { type = AEECLSID_APPLETCTL, id = 0x100, data = AEECLSID_MYAPP }\n" +
+                    "PrivLevel { 0x0400, MY_PRIV_A }\n" +
+                    "FS_Quota { max_files = 10 }\n"));
+                Applet applet = module.Applets[0];
+                applet.Flags = "0x20";
+                applet.HostId = string.Empty;
+                Assert.Contains("flags =0x20\n}", applet.ToString());
+                Assert.DoesNotContain("applethostid", applet.ToString());
+
+                SysRsc sysRsc = module.SystemResource[0];
+                sysRsc.Data = "AEECLSID_OTHER";
+                int length = sysRsc.ResourceTable.TableCode.Length;
+                sysRsc.Data = "AEECLSID_THIRD";
+                sysRsc.Data = "AEECLSID_OTHER";
+                Assert.Equal(length, sysRsc.ResourceTable.TableCode.Length);
+                Assert.Contains("data =AEECLSID_OTHER \n}", sysRsc.ResourceTable.TableCode);
+
+                Assert.True(module.AddLegacyPrivilege(new Privilege("MY_PRIV_B", string.Empty)));
+                Assert.True(module.RemoveLegacyPrivilege(new Privilege("MY_PRIV_B", string.Empty)));
+                Assert.Equal(new[] { "0x0400", "MY_PRIV_A" }, module.LegacyPrivilegeList.LegacyPrivilegeList.Select(p => p.PrivilegeCLSID + p.PrivilegeName));
+                Assert.Contains("PrivLevel{\r\n    0x0400,     MY_PRIV_A\r\n}", module.CIFCode);
+                module.LegacyPrivilegeList.LegacyPrivilegeLuaTable = new LuaTable { Type = "PrivLevel", TableCode = "PrivLevel { AEEPRIVID_PLWeb }" };
+                Assert.Equal("AEEPRIVID_PLWeb", Assert.Single(module.LegacyPrivilegeList.LegacyPrivilegeList).PrivilegeName);
+
+                module.MaxSpace = 100;
+                Assert.Contains("max_files = 10,", module.CIFCode);
+
+                Assert.True(module.FromCodeToModule("Applet { appletid = AEECLSID_MYAPP, resbaseid = 20, }\n"));
+                Assert.Null(module.FsQuota);
+                module.MaxFiles = 3;
+                Assert.Contains("max_files = 3,", module.CIFCode);
+            }
+        }
+
+        [Fact]
         public void Remove_DropsItemsAndTheirTables()
         {
             using (TempFolder folder = new TempFolder())
@@ -245,6 +290,8 @@ namespace ResourceCore.Tests
                 ModuleCIF badHex = Read(folder.Write("hex.cif", "APP_UID = 0x01G0 --Declare\n"));
                 Assert.False(badHex.AreAllValidResources(out errorCode));
                 Assert.Equal(Resources.errInvaliHexData, errorCode);
+                ModuleCIF declared = Read(folder.Write("declared.cif", "MY_PRIV = 0x0008 --Declare\nPrivLevel { AEEPRIVID_PLFile, MY_PRIV }\n"));
+                Assert.True(declared.AreAllValidResources(out errorCode), errorCode);
 
                 string invalid;
                 ModuleCIF missing = Read(folder.Write("missing.cif", "include \"nowhere.bid\"\n-- Include Directory = gone\n"));
