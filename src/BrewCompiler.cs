@@ -517,12 +517,12 @@ namespace ResourceCore
                 string outputDirectory = Path.GetDirectoryName(OutputFile);
                 if (!CreateDirectoryIfNotExist(outputDirectory))
                 {
+                    Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
 
                 if (!HasWritePermission(outputDirectory))
                 {
-                    Directory.SetCurrentDirectory(currentDirectory);
                     Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
@@ -629,12 +629,12 @@ namespace ResourceCore
                 string outputDirectory = Path.GetDirectoryName(OutputFile);
                 if (!CreateDirectoryIfNotExist(outputDirectory))
                 {
+                    Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
 
                 if (!HasWritePermission(outputDirectory))
                 {
-                    Directory.SetCurrentDirectory(currentDirectory);
                     Directory.SetCurrentDirectory(currentDirectory);
                     return false;
                 }
