@@ -232,33 +232,33 @@ namespace ResourceCore
             {
                 string line = lines[i];
                 int indexR = line.IndexOf('\r');
-                string code2 = line;
+                string lineText = line;
                 if (indexR > -1)
                 {
                     // Only the first carriage return is dropped, so CRLF and LF input parse the
                     // same.
-                    code2 = code2.Remove(indexR, 1);
+                    lineText = lineText.Remove(indexR, 1);
                 }
                 // Skips blank lines and "--" comments, but keeps a line that is a single character
                 // such as a lone brace, so depth still changes.
-                if (code2.Trim().Length > 1 && !code2.Trim().StartsWith("--") || code2.Trim().Length == 1)
+                if (lineText.Trim().Length > 1 && !lineText.Trim().StartsWith("--") || lineText.Trim().Length == 1)
                 {
-                    if (code2.Contains("FS_ACL_Grant"))
+                    if (lineText.Contains("FS_ACL_Grant"))
                     {
                         _isFIFO = false;
                     }
-                    else if (code2.Contains("FIFO_ACL_Grant"))
+                    else if (lineText.Contains("FIFO_ACL_Grant"))
                     {
                         _isFIFO = true;
                     }
                     // Each line counts as at most one opening and one closing brace, so the format
                     // expects one brace of each kind per line.
-                    if (code2.Contains("{"))
+                    if (lineText.Contains("{"))
                     {
                         cycle++;
                     }
 
-                    string[] attributes = code2.Split('=');
+                    string[] attributes = lineText.Split('=');
                     if (2 == attributes.Length)
                     {
                         if (String.Equals(attributes[0].Trim(), "groups"))
@@ -301,7 +301,7 @@ namespace ResourceCore
                             _path = attributes[1].TrimStart().TrimEnd();
                         }    
                     }
-                    if (code2.Contains("}"))
+                    if (lineText.Contains("}"))
                     {
                         cycle--;
                     }

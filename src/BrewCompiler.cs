@@ -1352,18 +1352,18 @@ namespace ResourceCore
                     }
 
                     int length = tempData.Length;
-                    int index1 = 0;
-                    while (index1 < length)
+                    int characterIndex = 0;
+                    while (characterIndex < length)
                     {
-                        char character = tempData[index1];
+                        char character = tempData[characterIndex];
 
                         if ('\\' == character)
                         {
                             char nextCharacter = '\0';
                             //A trailing '\\' is taken as the character itself.
-                            if (index1 < length - 1)
+                            if (characterIndex < length - 1)
                             {
-                                nextCharacter = tempData[index1 + 1];
+                                nextCharacter = tempData[characterIndex + 1];
                             }
                             else
                             {
@@ -1374,17 +1374,17 @@ namespace ResourceCore
 
                             //The leading '\\' added to data which did not start with one
                             //is followed by a plain character, not an escape sequence.
-                            if ((0 == seperatorOffset) && (0 == index1) && !isByteCharactor)
+                            if ((0 == seperatorOffset) && (0 == characterIndex) && !isByteCharactor)
                             {
                                 handleSpecialChar = false;
                             }
 
                             parsedBytes.Add(GetByteEquivalent(nextCharacter, handleSpecialChar));
-                            index1 = index1 + 2;
+                            characterIndex = characterIndex + 2;
                         }
                         else
                         {
-                            index1 = index1 + 1;
+                            characterIndex = characterIndex + 1;
                             //If it is not a '\\' means it is already parsed so just call straight convert and return..
                             parsedBytes.Add(GetByteEquivalent(character, false));
                         }
@@ -1520,8 +1520,8 @@ namespace ResourceCore
             if (-1 != separatorIndex)
             {
                 string formatedData = data.Substring(separatorIndex + 1);
-                string valueWith = formatedData.Trim().TrimEnd(new[] { ',' });
-                string value = valueWith.Trim(new[] { '"' });
+                string quotedValue = formatedData.Trim().TrimEnd(new[] { ',' });
+                string value = quotedValue.Trim(new[] { '"' });
                 byte[] byteData = GetByteData(value);
                 string convertedValue = string.Empty;
                 // byteData is null when the quoted value is empty, and the foreach then throws.
@@ -1571,10 +1571,10 @@ namespace ResourceCore
                 StringBuilder formattedString = new StringBuilder();
                 foreach (Privilege privilege in privilegeList)
                 {
-                        int resultsave = StringUtilities.GetValueFromString(privilege.PrivilegeCLSID);
-                        if ((resultsave & privValue) == resultsave)
+                        int privilegeValue = StringUtilities.GetValueFromString(privilege.PrivilegeCLSID);
+                        if ((privilegeValue & privValue) == privilegeValue)
                         {
-                            privValue = privValue - resultsave;
+                            privValue = privValue - privilegeValue;
                             formattedString.Insert(0, privilege.PrivilegeName + ", ");
                             result = true;
                         }

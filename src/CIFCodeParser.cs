@@ -351,15 +351,15 @@ namespace ResourceCore
             int separatorLength = Environment.NewLine.ToCharArray().Length;
             Array.Resize<char>(ref separators, separators.Length + separatorLength);
             Array.Copy(Environment.NewLine.ToCharArray(), 0, separators, separators.Length - separatorLength, separatorLength);
-            string[] nChopArray = code.Split(separators, StringSplitOptions.None);
+            string[] pieces = code.Split(separators, StringSplitOptions.None);
             var commentFound = false;
             var multiLineCommentFound = false;
             var insideQuotes = false;
 
             int currentIndex = 0;
-            for (int index = 0; index < nChopArray.Length; index++)
+            for (int index = 0; index < pieces.Length; index++)
             {
-                string item = nChopArray[index];
+                string item = pieces[index];
                 
                 // Update the current index
                 currentIndex += (item.Length + 1);
@@ -436,11 +436,11 @@ namespace ResourceCore
 
                     // A newline goes before the next piece when it is an assignment (an "=" before
                     // any quote) or a block comment, so that each field lands on its own line.
-                    if (index < nChopArray.Length - 1 && !insideQuotes)
+                    if (index < pieces.Length - 1 && !insideQuotes)
                     {
-                        if (nChopArray[index + 1].Trim().StartsWith(ResourceConst.MultiLineCommentStart) ||
-                            (!nChopArray[index + 1].Trim().StartsWith(ParserConst.LineCommentStart) &&
-                            nChopArray[index + 1].Split('"')[0].Contains("=")))
+                        if (pieces[index + 1].Trim().StartsWith(ResourceConst.MultiLineCommentStart) ||
+                            (!pieces[index + 1].Trim().StartsWith(ParserConst.LineCommentStart) &&
+                            pieces[index + 1].Split('"')[0].Contains("=")))
                         {
                             formattedCode.Append((formattedCode.ToString().EndsWith(System.Environment.NewLine)) ?
                                 ParserConst.EmptyString : System.Environment.NewLine);

@@ -550,17 +550,17 @@ namespace ResourceCore
         {
             bool success = false;
             IList<ICifResource> res;
-            ICifResource fres = null;
+            ICifResource foundResource = null;
             if (_resources.TryGetValue(type, out res))
             {
-                foreach (ICifResource cres in res)
+                foreach (ICifResource resource in res)
                 {
                     // An ID that cannot be parsed compares as 0, so asking to delete id 0 removes
                     // the first unparsable resource.
                     UInt16 id16 = 0;
                     try
                     {
-                        id16 = (UInt16)StringUtilities.GetValueFromString(cres.ID);
+                        id16 = (UInt16)StringUtilities.GetValueFromString(resource.ID);
                     }
                     catch
                     {
@@ -568,7 +568,7 @@ namespace ResourceCore
 
                     if (id16 == id)
                     {
-                        fres = cres;
+                        foundResource = resource;
                         success = true;
                         break;
                     }
@@ -576,10 +576,10 @@ namespace ResourceCore
 
                 if (success)
                 {
-                    res.Remove(fres);
+                    res.Remove(foundResource);
                     // The resource and its table are removed together so the regenerated text no
                     // longer contains it.
-                    _luaTables.Remove(fres.ResourceTable);
+                    _luaTables.Remove(foundResource.ResourceTable);
                     if (res.Count == 0)
                     {
                         // Dropping the empty type keeps GetTypes, IsEmpty and HasModule in step
@@ -936,15 +936,15 @@ namespace ResourceCore
             _resources.TryGetValue(resource.ResourceType, out res);
             if (res != null)
             {
-                foreach (ICifResource best in res)
+                foreach (ICifResource existing in res)
                 {
-                    int res1 = 0;
-                    int res2 = 0;
+                    int resourceId = 0;
+                    int existingId = 0;
                     bool isNumeric = false;
                     try
                     {
-                        res1 = StringUtilities.GetValueFromString(resource.ID);
-                        res2 = StringUtilities.GetValueFromString(best.ID);
+                        resourceId = StringUtilities.GetValueFromString(resource.ID);
+                        existingId = StringUtilities.GetValueFromString(existing.ID);
                         isNumeric = true;
                     }
                     catch
@@ -953,7 +953,7 @@ namespace ResourceCore
 
                     // A duplicate is a case-insensitive match on the ID text, or the same parsed
                     // numeric value. For example, "0x10" and "16" clash if both parse to 16.
-                    if (string.Equals(best.ID, resource.ID, StringComparison.OrdinalIgnoreCase) || (isNumeric && res1 == res2))
+                    if (string.Equals(existing.ID, resource.ID, StringComparison.OrdinalIgnoreCase) || (isNumeric && resourceId == existingId))
                     {
                         // Rejecting the duplicate also stops ProcessCIF, so the load reports
                         // failure.

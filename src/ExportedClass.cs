@@ -201,49 +201,49 @@ namespace ResourceCore
         {
             // Parsing is line by line and expects one "name = value" pair per line; a line with
             // zero or several '=' signs is skipped.
-            string[] Split1 = code.Split('\n');
+            string[] lines = code.Split('\n');
             bool isStructurallyAcceptable = false;
             // The optional fields are cleared first, so a table without them reads as unset.
             _isPrivileged = false;
             _newFunc = string.Empty;
-            for (int i = 0; i < Split1.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
                 // If Empty or a comment, just move on.
-                if (Split1[i].Trim().Length <= 1 || Split1[i].Trim().StartsWith("--"))
+                if (lines[i].Trim().Length <= 1 || lines[i].Trim().StartsWith("--"))
                 {
                     continue;
                 }
 
-                string[] Split2 = Split1[i].Split('=');
-                if (Split2.Length == 2)
+                string[] nameValue = lines[i].Split('=');
+                if (nameValue.Length == 2)
                 {
                     // Everything from the last comma on is dropped, so "classid = 0x0102, " gives
                     // "0x0102".
-                    int LastUsefulIndex = Split2[1].LastIndexOf(',');
+                    int lastCommaIndex = nameValue[1].LastIndexOf(',');
 
-                    if (Split2[0].Contains("classid"))
+                    if (nameValue[0].Contains("classid"))
                     {
                         // A value holding "0x" counts as a numeric clsid and keeps the stored
                         // name; any other value is taken as the clsid name and clears the numeric
                         // clsid.
-                        if (Split2[1].ToUpper().Contains("0X"))
+                        if (nameValue[1].ToUpper().Contains("0X"))
                         {
-                            string textToSet = Split2[1].Trim();
-                            if (LastUsefulIndex > -1)
+                            string textToSet = nameValue[1].Trim();
+                            if (lastCommaIndex > -1)
                             {
-                                textToSet = Split2[1].Remove(LastUsefulIndex).Trim();
+                                textToSet = nameValue[1].Remove(lastCommaIndex).Trim();
                             }
                             _clsid = textToSet;
                         }
                         else
                         {
-                            if (LastUsefulIndex > -1)
+                            if (lastCommaIndex > -1)
                             {
-                                _clsidName = Split2[1].Remove(LastUsefulIndex).Trim();
+                                _clsidName = nameValue[1].Remove(lastCommaIndex).Trim();
                             }
                             else
                             {
-                                _clsidName = Split2[1].Trim();
+                                _clsidName = nameValue[1].Trim();
                             }
 
                             _clsid = string.Empty;
@@ -254,11 +254,11 @@ namespace ResourceCore
                         isStructurallyAcceptable = true;
                     }
 
-                    if (Split2[0].Contains("privileged"))
+                    if (nameValue[0].Contains("privileged"))
                     {
                         // Any value containing "true" counts as privileged; everything else,
                         // including a missing value, counts as false.
-                        if (Split2[1].Contains("true"))
+                        if (nameValue[1].Contains("true"))
                         {
                             _isPrivileged = true;
                         }
@@ -268,12 +268,12 @@ namespace ResourceCore
                         }
                     }
 
-                    if (Split2[0].Contains("newfunc"))
+                    if (nameValue[0].Contains("newfunc"))
                     {
-                        _newFunc = Split2[1];
-                        if (LastUsefulIndex > -1)
+                        _newFunc = nameValue[1];
+                        if (lastCommaIndex > -1)
                         {
-                            _newFunc = Split2[1].Remove(LastUsefulIndex);
+                            _newFunc = nameValue[1].Remove(lastCommaIndex);
                         }
                         _newFunc = _newFunc.Trim();
                     }
@@ -413,7 +413,7 @@ namespace ResourceCore
             {
                 int beginIndex = _luaTable.TableCode.LastIndexOf('}');
 
-                string toInser = null;
+                string toInsert = null;
                 string toRemoveSpaces = _luaTable.TableCode.Substring(0, beginIndex).TrimEnd();
                 // The entry before the new field gets a comma first so the table stays valid Lua,
                 // for example "classid = Foo" becomes "classid = Foo,".
@@ -429,14 +429,14 @@ namespace ResourceCore
 
                 if (field.Equals("privileged") && _isPrivileged)
                 {
-                    toInser = "    privileged = true, \r\n";
-                    _luaTable.TableCode = _luaTable.TableCode.Insert(beginIndex, toInser);
+                    toInsert = "    privileged = true, \r\n";
+                    _luaTable.TableCode = _luaTable.TableCode.Insert(beginIndex, toInsert);
                 }
 
                 if (field.Equals("newfunc") && !string.IsNullOrEmpty(_newFunc))
                 {
-                    toInser = "    newfunc = " + _newFunc + ", \r\n";
-                    _luaTable.TableCode = _luaTable.TableCode.Insert(beginIndex, toInser);
+                    toInsert = "    newfunc = " + _newFunc + ", \r\n";
+                    _luaTable.TableCode = _luaTable.TableCode.Insert(beginIndex, toInsert);
                 }
             }
         }

@@ -215,18 +215,18 @@ namespace ResourceCore
                 // A missing field goes in before the last '}'; a comma is first added after the
                 // previous entry when it has none.
                 int beginIndex = _fsQuotaTable.TableCode.LastIndexOf('}');
-                string toInser = null;
+                string toInsert = null;
 
                 if (field.Equals("max_files"))
                 {
-                    toInser = "    max_files = " + _maxFiles.ToString() + ", \r\n";
+                    toInsert = "    max_files = " + _maxFiles.ToString() + ", \r\n";
                 }
                 else if (field.Equals("max_space"))
                 {
-                    toInser = "    max_space = " + _maxSpace.ToString() + ", \r\n";
+                    toInsert = "    max_space = " + _maxSpace.ToString() + ", \r\n";
                 }
 
-                if (toInser != null)
+                if (toInsert != null)
                 {
                     string previous = _fsQuotaTable.TableCode.Substring(0, beginIndex).TrimEnd();
                     if (!previous.EndsWith(",") && !previous.EndsWith("{"))
@@ -234,7 +234,7 @@ namespace ResourceCore
                         _fsQuotaTable.TableCode = _fsQuotaTable.TableCode.Insert(previous.Length, ",");
                         beginIndex++;
                     }
-                    _fsQuotaTable.TableCode = _fsQuotaTable.TableCode.Insert(beginIndex, toInser);
+                    _fsQuotaTable.TableCode = _fsQuotaTable.TableCode.Insert(beginIndex, toInsert);
                 }
             }
         }
@@ -254,30 +254,30 @@ namespace ResourceCore
         /// </summary>
         private void FromCodeToObject(string code)
         {
-            string[] Split1 = code.Split('\n');
+            string[] lines = code.Split('\n');
             // The presence flags are reset first, so a table without a quota line reports the
             // field as absent.
             _hasMaxFiles = false;
             _hasMaxSpace = false;
-            for (int i = 0; i < Split1.Length; i++)
+            for (int i = 0; i < lines.Length; i++)
             {
                 // If Empty or a comment, just move on.
-                if (Split1[i].Trim().Length <= 1 || Split1[i].Trim().StartsWith("--"))
+                if (lines[i].Trim().Length <= 1 || lines[i].Trim().StartsWith("--"))
                 {
                     continue;
                 }
 
-                string[] Split2 = Split1[i].Split('=');
-                if (Split2.Length == 2)
+                string[] nameValue = lines[i].Split('=');
+                if (nameValue.Length == 2)
                 {
-                    int LastUsefulIndex = Split2[1].LastIndexOf(',');
+                    int lastCommaIndex = nameValue[1].LastIndexOf(',');
 
-                    if (Split2[0].Contains("max_files"))
+                    if (nameValue[0].Contains("max_files"))
                     {
-                        string textToSet = Split2[1].Trim();
-                        if (LastUsefulIndex > -1)
+                        string textToSet = nameValue[1].Trim();
+                        if (lastCommaIndex > -1)
                         {
-                            textToSet = Split2[1].Remove(LastUsefulIndex).Trim();
+                            textToSet = nameValue[1].Remove(lastCommaIndex).Trim();
                         }
 
                         // The parsed value is cast to uint, so a value outside the uint range does
@@ -285,12 +285,12 @@ namespace ResourceCore
                         _maxFiles = (uint)StringUtilities.GetValueFromString(textToSet);
                         _hasMaxFiles = true;
                     }
-                    if (Split2[0].Contains("max_space"))
+                    if (nameValue[0].Contains("max_space"))
                     {
-                        string textToSet = Split2[1].Trim();
-                        if (LastUsefulIndex > -1)
+                        string textToSet = nameValue[1].Trim();
+                        if (lastCommaIndex > -1)
                         {
-                            textToSet = Split2[1].Remove(LastUsefulIndex).Trim();
+                            textToSet = nameValue[1].Remove(lastCommaIndex).Trim();
                         }
 
                         _maxSpace = (uint)StringUtilities.GetValueFromString(textToSet);

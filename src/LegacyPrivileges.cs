@@ -163,13 +163,13 @@ namespace ResourceCore
             // before the brace.
             if (end > index && index > 0)
             {
-                string code2 = code.Substring(index + 1, (end - index - 1));
+                string listCode = code.Substring(index + 1, (end - index - 1));
 
-                string[] items = code2.Split(',');
+                string[] items = listCode.Split(',');
                 foreach (string priv in items)
                 {
-                    string[] temp = priv.Split('\n');
-                    foreach (string s in temp)
+                    string[] lines = priv.Split('\n');
+                    foreach (string s in lines)
                     {
                         commentIndex = s.IndexOf("--");
                         string item = s;
@@ -182,16 +182,16 @@ namespace ResourceCore
                         if (item.Trim().Length > 1)
                         {
                             item = item.Trim();
-                            string temp2 = item;
+                            string hexDigits = item;
                             bool has0XPrefix = false;
                             // Get rid of 0x
                             if (item.Length > 2 && item.ToUpper().Contains("0X"))
                             {
                                 has0XPrefix = true;
-                                temp2 = item.Substring(2);
+                                hexDigits = item.Substring(2);
                             }
 
-                            if (has0XPrefix && StringUtilities.IsAllHexDigits(temp2))
+                            if (has0XPrefix && StringUtilities.IsAllHexDigits(hexDigits))
                             {
                                 // Parsing appends to the list without a duplicate check; the
                                 // setter clears it before a new table is read.

@@ -822,9 +822,9 @@ namespace ResourceCore
                     // Find data object.
                     if (stringSections[0].Contains("data"))
                     {
-                        int stringStringStart = -1;
-                        int stringStringEnd = -1;
-                        string temFileString = string.Empty;
+                        int argumentStart = -1;
+                        int argumentEnd = -1;
+                        string functionName = string.Empty;
 
                         // A data line that comes before the type line is read with the type still
                         // at its default, BREW_STRING.
@@ -837,34 +837,34 @@ namespace ResourceCore
                                 // never calls.
                                 _outputImageResource = stringSections[1];
                                 _outputStringResource = string.Empty;
-                                stringStringStart = stringSections[1].IndexOf('(') + 1;
-                                if (stringStringStart > 0)
+                                argumentStart = stringSections[1].IndexOf('(') + 1;
+                                if (argumentStart > 0)
                                 {
-                                    temFileString = stringSections[1].Substring(0, stringStringStart - 1).Trim();
+                                    functionName = stringSections[1].Substring(0, argumentStart - 1).Trim();
                                 }
 
-                                if (string.Equals(temFileString, "EncStringRscData"))
+                                if (string.Equals(functionName, "EncStringRscData"))
                                 {
-                                    stringStringEnd = stringSections[1].IndexOf(',');
-                                    if (stringStringEnd > stringStringStart)
+                                    argumentEnd = stringSections[1].IndexOf(',');
+                                    if (argumentEnd > argumentStart)
                                     {
-                                        _encoding = stringSections[1].Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                        _encoding = stringSections[1].Substring(argumentStart, argumentEnd - argumentStart);
                                     }
                                 }
                                 else
                                 {
-                                    _encoding = EncodingUtil.GetEncodingValueFromFunction(temFileString);
+                                    _encoding = EncodingUtil.GetEncodingValueFromFunction(functionName);
                                 }
 
                                 // Quotes are searched in the whole line, so the text between the
                                 // first and last quote is kept as the data.
-                                stringStringStart = CIFCodeString.IndexOf('\"') + 1;
-                                stringStringEnd = CIFCodeString.LastIndexOf('\"');
-                                if (stringStringStart >= 0)
+                                argumentStart = CIFCodeString.IndexOf('\"') + 1;
+                                argumentEnd = CIFCodeString.LastIndexOf('\"');
+                                if (argumentStart >= 0)
                                 {
-                                    if (stringStringEnd > stringStringStart)
+                                    if (argumentEnd > argumentStart)
                                     {
-                                        _data = CIFCodeString.Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                        _data = CIFCodeString.Substring(argumentStart, argumentEnd - argumentStart);
                                     }
                                     else
                                     {
@@ -875,11 +875,11 @@ namespace ResourceCore
                                         {
                                             newString += tokens[++i] + "\n";
                                         }
-                                        stringStringStart = newString.IndexOf('\"') + 1;
-                                        stringStringEnd = newString.LastIndexOf('\"');
-                                        if (stringStringStart >= 0 && stringStringEnd > stringStringStart)
+                                        argumentStart = newString.IndexOf('\"') + 1;
+                                        argumentEnd = newString.LastIndexOf('\"');
+                                        if (argumentStart >= 0 && argumentEnd > argumentStart)
                                         {
-                                            _data = newString.Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                            _data = newString.Substring(argumentStart, argumentEnd - argumentStart);
                                         }
                                     }
                                 }
@@ -918,26 +918,26 @@ namespace ResourceCore
                             else if (stringSections[1].Contains("_EncString") || stringSections[1].Contains("EncStringRscData"))
                             {
                                 _source = "text";
-                                stringStringStart = stringSections[1].IndexOf(',') + 1;
-                                if (stringStringStart >= 0)
+                                argumentStart = stringSections[1].IndexOf(',') + 1;
+                                if (argumentStart >= 0)
                                 {
-                                    stringStringEnd = stringSections[1].IndexOf('(', stringStringStart);
+                                    argumentEnd = stringSections[1].IndexOf('(', argumentStart);
                                 }
-                                if (stringStringEnd > stringStringStart)
+                                if (argumentEnd > argumentStart)
                                 {
-                                    temFileString = stringSections[1].Substring(stringStringStart, stringStringEnd - stringStringStart).Trim();
-                                    if (string.Equals(temFileString, "EncStringRscData"))
+                                    functionName = stringSections[1].Substring(argumentStart, argumentEnd - argumentStart).Trim();
+                                    if (string.Equals(functionName, "EncStringRscData"))
                                     {
-                                        stringStringStart = stringStringEnd + 1;
-                                        stringStringEnd = stringSections[1].IndexOf(',', stringStringStart);
-                                        if (stringStringEnd > stringStringStart)
+                                        argumentStart = argumentEnd + 1;
+                                        argumentEnd = stringSections[1].IndexOf(',', argumentStart);
+                                        if (argumentEnd > argumentStart)
                                         {
-                                            _encoding = stringSections[1].Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                            _encoding = stringSections[1].Substring(argumentStart, argumentEnd - argumentStart);
                                         }
                                     }
                                     else
                                     {
-                                        _encoding = EncodingUtil.GetEncodingValueFromFunction(temFileString);
+                                        _encoding = EncodingUtil.GetEncodingValueFromFunction(functionName);
                                     }
                                 }
                             }
@@ -961,11 +961,11 @@ namespace ResourceCore
                                 _isString = false;
                             }
 
-                            stringStringStart = stringSections[1].IndexOf('\"') + 1;
-                            stringStringEnd = stringSections[1].LastIndexOf('\"');
-                            if (stringStringStart != -1 && stringStringEnd >= stringStringStart)
+                            argumentStart = stringSections[1].IndexOf('\"') + 1;
+                            argumentEnd = stringSections[1].LastIndexOf('\"');
+                            if (argumentStart != -1 && argumentEnd >= argumentStart)
                             {
-                                _data = stringSections[1].Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                _data = stringSections[1].Substring(argumentStart, argumentEnd - argumentStart);
                                 if (stringSections[1].Contains("BytesOfFile"))
                                 {
                                     _source = "file";
@@ -973,22 +973,22 @@ namespace ResourceCore
                                 else if (stringSections[1].Contains("_EncString") || stringSections[1].Contains("EncStringRscData"))
                                 {
                                     _source = "text";
-                                    stringStringStart = stringSections[1].IndexOf('(') + 1;
-                                    if (stringStringStart > 0)
+                                    argumentStart = stringSections[1].IndexOf('(') + 1;
+                                    if (argumentStart > 0)
                                     {
-                                        temFileString = stringSections[1].Substring(0, stringStringStart - 1).Trim();
+                                        functionName = stringSections[1].Substring(0, argumentStart - 1).Trim();
                                     }
-                                    if (string.Equals(temFileString, "EncStringRscData"))
+                                    if (string.Equals(functionName, "EncStringRscData"))
                                     {
-                                        stringStringEnd = stringSections[1].IndexOf(',', stringStringStart);
-                                        if (stringStringEnd > stringStringStart)
+                                        argumentEnd = stringSections[1].IndexOf(',', argumentStart);
+                                        if (argumentEnd > argumentStart)
                                         {
-                                            _encoding = stringSections[1].Substring(stringStringStart, stringStringEnd - stringStringStart);
+                                            _encoding = stringSections[1].Substring(argumentStart, argumentEnd - argumentStart);
                                         }
                                     }
                                     else
                                     {
-                                        _encoding = EncodingUtil.GetEncodingValueFromFunction(temFileString);
+                                        _encoding = EncodingUtil.GetEncodingValueFromFunction(functionName);
                                     }                                    
                                 }
                                 else

@@ -2745,7 +2745,7 @@ namespace ResourceCore
             string unUsedFilesString = string.Empty;
             List<string> unUsedFilesList = new List<string>();
             bool filePresentInClassId;
-            string fileFullDirectory;
+            string classIdFileName;
             // An include counts as used if any class ID came from a file of that name, or any
             // new-function file has that name. Only file names are compared, not directories.
             foreach (string includefile in _includeFiles)
@@ -2753,8 +2753,8 @@ namespace ResourceCore
                 filePresentInClassId = false;
                 foreach(ClassIDInfo idInfo in _moduleCLSIDs.Values)
                 {
-                     fileFullDirectory = Path.GetFileName(idInfo.FileName);
-                     if(string.Equals(fileFullDirectory, includefile, StringComparison.OrdinalIgnoreCase))
+                     classIdFileName = Path.GetFileName(idInfo.FileName);
+                     if(string.Equals(classIdFileName, includefile, StringComparison.OrdinalIgnoreCase))
                      {
                          filePresentInClassId = true;
                          break;
@@ -2763,10 +2763,10 @@ namespace ResourceCore
 
                 if(!filePresentInClassId)
                 {
-                    foreach (string idInfo in _newFuncs.Values)
+                    foreach (string newFuncFile in _newFuncs.Values)
                     {
-                        string fileFullDirectory1 = Path.GetFileName(idInfo);
-                        if (string.Equals(fileFullDirectory1, includefile, StringComparison.OrdinalIgnoreCase))
+                        string newFuncFileName = Path.GetFileName(newFuncFile);
+                        if (string.Equals(newFuncFileName, includefile, StringComparison.OrdinalIgnoreCase))
                         {
                             filePresentInClassId = true;
                             break;
