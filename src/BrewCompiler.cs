@@ -65,7 +65,7 @@ namespace ResourceCore
 
         public bool Compile()
         {
-            ushort typeOfPath = 0;
+            ushort typeOfPath = XmlConstants.FileTypeUnknown;
             bool compileResult = false;
 
             _errors.Clear();
@@ -74,7 +74,7 @@ namespace ResourceCore
             {
                 switch (typeOfPath)
                 {
-                    case 4:
+                    case XmlConstants.FileTypeCAR:
                     {
                         CIFDocument compileDocument = new CIFDocument();
                         if (compileDocument.Load(InputFile))
@@ -90,13 +90,13 @@ namespace ResourceCore
                         }
                         return compileResult;
                     }
-                    case 3:
+                    case XmlConstants.FileTypeCIF:
                         compileResult = CompileWithCIFC();
                         break;
-                    case 10:
+                    case XmlConstants.FileTypeBar:
                         compileResult = Decompile();
                         break;
-                    case 11:
+                    case XmlConstants.FileTypeMif:
                         compileResult = Decompile();
                         break;
                     default:
@@ -146,22 +146,22 @@ namespace ResourceCore
                     {
                         switch (type)
                         {
-                            case 1:
-                                ICifResource stringResource = document.GetResource(1, resourceId);
+                            case XmlConstants.StringType:
+                                ICifResource stringResource = document.GetResource(XmlConstants.StringType, resourceId);
                                 string stringResourceIdentifier = stringResource.Name;
                                 if (String.IsNullOrEmpty(stringResourceIdentifier))
                                 {
-                                    stringResourceIdentifier = "IDS_STRING_" + resourceId.ToString();
+                                    stringResourceIdentifier = XmlConstants.ID_STRING + resourceId.ToString();
                                 }
                                 headerFileContent += "#define " + stringResourceIdentifier + " " + resourceId + "\n";
                                 break;
 
-                            case 6:
-                                ICifResource objectResource = document.GetResource(6, resourceId);
+                            case XmlConstants.ObjectType:
+                                ICifResource objectResource = document.GetResource(XmlConstants.ObjectType, resourceId);
                                 string objectResourceIdentifier = objectResource.Name;
                                 if (String.IsNullOrEmpty(objectResourceIdentifier))
                                 {
-                                    objectResourceIdentifier = "IDI_OBJECT_" + resourceId.ToString();
+                                    objectResourceIdentifier = XmlConstants.ID_OBJECT + resourceId.ToString();
                                 }
                                 headerFileContent += "#define " + objectResourceIdentifier + " " + resourceId + "\n";
                                 break;
@@ -171,7 +171,7 @@ namespace ResourceCore
                                 string binaryResourceIdentifier = binaryResource.Name;
                                 if (String.IsNullOrEmpty(binaryResourceIdentifier))
                                 {
-                                    binaryResourceIdentifier = "IDB_BINARY_" + resourceId.ToString();
+                                    binaryResourceIdentifier = XmlConstants.ID_BINARY + resourceId.ToString();
                                 }
                                 headerFileContent += "#define " + binaryResourceIdentifier + " " + resourceId + "\n";
                                 break;
@@ -320,7 +320,7 @@ namespace ResourceCore
         private bool PathValidation(out ushort inputType)
         {
             bool validationResult = true;
-            inputType = 0;
+            inputType = XmlConstants.FileTypeUnknown;
             string currentDirectory = Directory.GetCurrentDirectory();
 
             //Get the absolute path from relative path.
@@ -348,34 +348,34 @@ namespace ResourceCore
             {
                 case ".mfx":
                     outputExtension = ".mif";
-                    inputType = 2;
+                    inputType = XmlConstants.FileTypeMFX;
                     break;
 
                 case ".brx":
                 case ".dso":
                     outputExtension = ".bar";
-                    inputType = 1;
+                    inputType = XmlConstants.FileTypeBRX;
                     break;
 
                 case ".lua":
                 case ".cif":
                     outputExtension = ".mif";
-                    inputType = 3;
+                    inputType = XmlConstants.FileTypeCIF;
                     break;
 
                 case ".bar":
                     outputExtension = ".car";
-                    inputType = 10;
+                    inputType = XmlConstants.FileTypeBar;
                     break;
 
                 case ".mif":
                     outputExtension = ".cif";
-                    inputType = 11;
+                    inputType = XmlConstants.FileTypeMif;
                     break;
 
                 case ".car":
                     outputExtension = ".bar";
-                    inputType = 4;
+                    inputType = XmlConstants.FileTypeCAR;
                     break;
                 default:
                     if (_cifDocument != null && _cifDocument.HasModule())
@@ -1014,13 +1014,13 @@ namespace ResourceCore
 
                         switch (type)
                         {
-                            case 1:
+                            case XmlConstants.StringType:
                                 formatedDataFunction = GetFormattedStringData(formatedData);
                                 break;
-                            case 6:
+                            case XmlConstants.ObjectType:
                                 formatedDataFunction = GetFormattedObjectData(formatedData);
                                 break;
-                            case 20480:
+                            case XmlConstants.BinaryType:
                                 formatedDataFunction = GetFormattedBinaryData(formatedData);
                                 break;
                         }

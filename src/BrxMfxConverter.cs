@@ -335,27 +335,27 @@ namespace ResourceCore
 					switch (type)
 					{
 						case "game":
-							flag = 0x0010;
+							flag = XmlConstants.AEE_AFLAG_GAME;
 							type = "0";
 							break;
 
 						case "tools":
-							flag = 8;
+							flag = XmlConstants.AEE_AFLAG_TOOL;
 							type = "0";
 							break;
 
 						case "web":
-							flag = 64;
+							flag = XmlConstants.AEE_AFLAG_WEB;
 							type = "0";
 							break;
 
 						case "pim":
-							flag = 32;
+							flag = XmlConstants.AEE_AFLAG_PIM;
 							type = "0";
 							break;
 
 						case "hidden":
-							flag = 0x0001;
+							flag = XmlConstants.AEE_AFLAG_HIDDEN;
 							type = "0";
 							break;
 
@@ -812,7 +812,7 @@ namespace ResourceCore
 							}
 						}
 
-						rscTypeId = 1;
+						rscTypeId = XmlConstants.StringType;
 
 						// Get encoding of these strings or default to the resource encoding
 						appEncoding = XmlUtility.FirstAttribute(resourceNode, "encoding", "not found");
@@ -839,7 +839,7 @@ namespace ResourceCore
 							mimeType = XmlUtility.Attribute(resourceNodes, "mimetype", string.Empty);
 						}
 
-						rscTypeId = 6;
+						rscTypeId = XmlConstants.ObjectType;
 
 						fileMimeType = XmlUtility.FirstAttribute(resourceNode, "mimetype", "not found");
 
@@ -857,7 +857,7 @@ namespace ResourceCore
 						break;
 
 					case "binary":
-						rscTypeId = 20480;
+						rscTypeId = XmlConstants.BinaryType;
 						break;
 
 					case "resource":
@@ -1008,7 +1008,7 @@ namespace ResourceCore
 
 					switch (rscTypeId)
 					{
-						case 1: // string
+						case XmlConstants.StringType: // string
                             string strAppEnc = string.Empty;
 
                             appEncoding = appEncoding.ToLower().Trim();
@@ -1031,7 +1031,7 @@ namespace ResourceCore
 
 						// Object data from a file is already a BytesOfFile(...) call and goes in
 						// unquoted; text and hex data are wrapped in quotes.
-						case 6: // file reference
+						case XmlConstants.ObjectType: // file reference
 							if (hasAttribMimeType)
 							{
 								data = "\n\tdata =ImageRscData(\""+ fileMimeType + "\", " + data + ")";

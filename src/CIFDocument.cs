@@ -604,20 +604,20 @@ namespace ResourceCore
             string name = type.ToString();
             switch (type)
             {
-                case 1:
+                case XmlConstants.StringType:
                     name = StringUtilities.CapitalizeFirstLetter("strings");
                     break;
-                case 6:
+                case XmlConstants.ObjectType:
                     name = StringUtilities.CapitalizeFirstLetter("objects");
                     break;
-                case 20480:
+                case XmlConstants.BinaryType:
                     name = StringUtilities.CapitalizeFirstLetter("binaries");
                     break;
-                case 16:
-                case 20481:
+                case XmlConstants.ModuleCIFType:
+                case XmlConstants.ModuleType:
                     name = StringUtilities.CapitalizeFirstLetter("module");
                     break;
-                case 20482:
+                case XmlConstants.AppletType:
                     name = StringUtilities.CapitalizeFirstLetter("applets");
                     break;
             }
@@ -639,13 +639,13 @@ namespace ResourceCore
 
             switch (type)
             {
-                case 1:
+                case XmlConstants.StringType:
                     nextFreeResourceId = 1001;
                     break;
-                case 6:
+                case XmlConstants.ObjectType:
                     nextFreeResourceId = 5001;
                     break;
-                case 20480:
+                case XmlConstants.BinaryType:
                     nextFreeResourceId = 6001;
                     break;
                 default:

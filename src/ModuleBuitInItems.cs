@@ -18,9 +18,9 @@ namespace ResourceCore
             // affecting other callers.
             Dictionary<string, int> brewBuiltInNotifiers = new Dictionary<string, int>
             {
-                {"AEECLSID_NET", 16781358},
-                {"AEECLSID_SHELL", 16781312},
-                {"AEECLSID_TAPI", 16781319}
+                {"AEECLSID_NET", XmlConstants.AEECLSID_NET_VALUE},
+                {"AEECLSID_SHELL", XmlConstants.AEECLSID_SHELL_VALUE},
+                {"AEECLSID_TAPI", XmlConstants.AEECLSID_TAPI_VALUE}
             };
 
             return brewBuiltInNotifiers;
@@ -35,10 +35,10 @@ namespace ResourceCore
             // mask.
             Dictionary<string, int> brewNotifierNotifierMasks = new Dictionary<string, int>()
             {
-                {"NMASK_CLOSED", 2},
-                {"NMASK_IDLE", 4},
-                {"NMASK_OPENED", 1},
-                {"NMASK_ASLEEP", 8}
+                {"NMASK_CLOSED", XmlConstants.NMASK_CLOSED},
+                {"NMASK_IDLE", XmlConstants.NMASK_IDLE},
+                {"NMASK_OPENED", XmlConstants.NMASK_OPENED},
+                {"NMASK_ASLEEP", XmlConstants.NMASK_ASLEEP}
             };
 
             return brewNotifierNotifierMasks;
@@ -51,17 +51,17 @@ namespace ResourceCore
         {
             Dictionary<string, int> shellNotifierMasks = new Dictionary<string, int>
                                                              {
-                                                                 {"NMASK_SHELL_INIT", 0x0001},
-                                                                 {"NMASK_SHELL_START_STATUS", 0x0002},
-                                                                 {"NMASK_SHELL_APP_EXPIRED", 0x0004},
-                                                                 {"NMASK_SHELL_APP_LICENSE_CHANGED", 0x0008},
-                                                                 {"NMASK_SHELL_MOD_LIST_CHANGED", 0x0010},
-                                                                 {"NMASK_SHELL_SYS_ERROR", 0x0020},
-                                                                 {"NMASK_SHELL_KEY", 0x0040},
-                                                                 {"NMASK_SHELL_APP_INIT_BEGIN", 0x0080},
-                                                                 {"NMASK_SHELL_APP_ENDED", 0x0100},
-                                                                 {"NMASK_SHELL_APP_SUSPENDED", 0x0200},
-                                                                 {"NMASK_SHELL_APP_RESUMED", 0x0400},
+                                                                 {"NMASK_SHELL_INIT", XmlConstants.NMASK_SHELL_INIT},
+                                                                 {"NMASK_SHELL_START_STATUS", XmlConstants.NMASK_SHELL_START_STATUS},
+                                                                 {"NMASK_SHELL_APP_EXPIRED", XmlConstants.NMASK_SHELL_APP_EXPIRED},
+                                                                 {"NMASK_SHELL_APP_LICENSE_CHANGED", XmlConstants.NMASK_SHELL_APP_LICENSE_CHANGED},
+                                                                 {"NMASK_SHELL_MOD_LIST_CHANGED", XmlConstants.NMASK_SHELL_MOD_LIST_CHANGED},
+                                                                 {"NMASK_SHELL_SYS_ERROR", XmlConstants.NMASK_SHELL_SYS_ERROR},
+                                                                 {"NMASK_SHELL_KEY", XmlConstants.NMASK_SHELL_KEY},
+                                                                 {"NMASK_SHELL_APP_INIT_BEGIN", XmlConstants.NMASK_SHELL_APP_INIT_BEGIN},
+                                                                 {"NMASK_SHELL_APP_ENDED", XmlConstants.NMASK_SHELL_APP_ENDED},
+                                                                 {"NMASK_SHELL_APP_SUSPENDED", XmlConstants.NMASK_SHELL_APP_SUSPENDED},
+                                                                 {"NMASK_SHELL_APP_RESUMED", XmlConstants.NMASK_SHELL_APP_RESUMED},
                                                              };
             return shellNotifierMasks;
         }
@@ -74,10 +74,10 @@ namespace ResourceCore
             // 0x0008 is not used, so the TAPI bits are not contiguous.
             Dictionary<string, int> tapiNotifierMasks = new Dictionary<string, int>
             {
-                {"NMASK_TAPI_STATUS", 0x0001},
-                {"NMASK_TAPI_SMS_TEXT", 0x0002},
-                {"NMASK_TAPI_SMS_TS", 0x0004},
-                {"NMASK_TAPI_WAP_PUSH", 0x0010}
+                {"NMASK_TAPI_STATUS", XmlConstants.NMASK_TAPI_STATUS},
+                {"NMASK_TAPI_SMS_TEXT", XmlConstants.NMASK_TAPI_SMS_TEXT},
+                {"NMASK_TAPI_SMS_TS", XmlConstants.NMASK_TAPI_SMS_TS},
+                {"NMASK_TAPI_WAP_PUSH", XmlConstants.NMASK_TAPI_WAP_PUSH}
             };
 
             return tapiNotifierMasks;
@@ -92,81 +92,81 @@ namespace ResourceCore
             // 65535 (0xFFFF).
             Dictionary<string, int> shellKeyMaskValues = new Dictionary<string, int>() 
             {
-                {"AVK_0", 57377},
-                {"AVK_1", 57378},
-                {"AVK_2", 57379},
-                {"AVK_3", 57380},
-                {"AVK_4", 57381},
-                {"AVK_5", 57382},
-                {"AVK_6", 57383},
-                {"AVK_7", 57384},
-                {"AVK_8", 57385},
-                {"AVK_9", 57386},
-                {"AVK_STAR", 57387},
-                {"AVK_POUND", 57388},
-                {"AVK_POWER", 57389},
-                {"AVK_END", 57390},
-                {"AVK_SEND", 57391},
-                {"AVK_CLR", 57392},
-                {"AVK_UP", 57393},
-                {"AVK_DOWN", 57394},
-                {"AVK_LEFT", 57395},	
-                {"AVK_RIGHT", 57396},	
-                {"AVK_SELECT", 57397},	
-                {"AVK_SOFT1", 57398},	
-                {"AVK_SOFT2", 57399},	
-                {"AVK_SOFT3", 57400},	
-                {"AVK_SOFT4", 57401},	
-                {"AVK_FUNCTION1", 57402},	
-                {"AVK_FUNCTION2", 57403},	
-                {"AVK_FUNCTION3", 57404},	
-                {"AVK_FUNCTION", 57405},	
-                {"AVK_MENU", 57406},	
-                {"AVK_INFO", 57407},	
-                {"AVK_SHIFT", 57408},		
-                {"AVK_MESSAGE", 57409},	
-                {"AVK_MUTE", 57410},	
-                {"AVK_STORE", 57411},		
-                {"AVK_RECALL", 57412},	
-                {"AVK_PUNC1", 57413}, 	
-                {"AVK_PUNC2", 57414}, 	
-                {"AVK_VOLUME_UP", 57415},	
-                {"AVK_VOLUME_DOWN", 57416},	
-                {"AVK_WEB_ACCESS", 57417},	
-                {"AVK_VOICE_MEMO", 57418},	
-                {"AVK_SPEAKER", 57419},	
-                {"AVK_TAP", 57420},	
-                {"AVK_PTT", 57421},	
-                {"AVK_LSHIFT", 57422},	
-                {"AVK_RSHIFT", 57423},	
-                {"AVK_LCTRL", 57424},	
-                {"AVK_RCTRL", 57425},	
-                {"AVK_LALT", 57426},	
-                {"AVK_RALT", 57427},	
-                {"AVK_CAPLK", 57428},	
-                {"AVK_SCRLK", 57429},	
-                {"AVK_NUMLK", 57430},	
-                {"AVK_LNGHANGUL", 57431},	
-                {"AVK_LNGJUNJA", 57432},	
-                {"AVK_LNGFIN", 57433},	
-                {"AVK_LNGHANJA", 57434},	
-                {"AVK_PRSCRN", 57435},	
-                {"AVK_BREAK", 57436},	
-                {"AVK_TXINSERT", 57437},	
-                {"AVK_TXDELETE", 57438},	
-                {"AVK_TXHOME", 57439},	
-                {"AVK_TXEND", 57440},	
-                {"AVK_TXPGUP", 57441},	
-                {"AVK_TXPGDOWN", 57442}, 	
-                {"AVK_GP_1", 57443},	
-                {"AVK_GP_2", 57444},	
-                {"AVK_GP_3", 57445},	
-                {"AVK_GP_4", 57446},	
-                {"AVK_GP_5", 57447},	
-                {"AVK_GP_6", 57448},	
-                {"AVK_GP_SL", 57449},	
-                {"AVK_GP_SR", 57450},			
-                {"VAL_ANY", 65535},	
+                {"AVK_0", XmlConstants.SHELL_KEY_VALUE_AVK0},
+                {"AVK_1", XmlConstants.SHELL_KEY_VALUE_AVK1},
+                {"AVK_2", XmlConstants.SHELL_KEY_VALUE_AVK2},
+                {"AVK_3", XmlConstants.SHELL_KEY_VALUE_AVK3},
+                {"AVK_4", XmlConstants.SHELL_KEY_VALUE_AVK4},
+                {"AVK_5", XmlConstants.SHELL_KEY_VALUE_AVK5},
+                {"AVK_6", XmlConstants.SHELL_KEY_VALUE_AVK6},
+                {"AVK_7", XmlConstants.SHELL_KEY_VALUE_AVK7},
+                {"AVK_8", XmlConstants.SHELL_KEY_VALUE_AVK8},
+                {"AVK_9", XmlConstants.SHELL_KEY_VALUE_AVK9},
+                {"AVK_STAR", XmlConstants.SHELL_KEY_VALUE_AVKSTAR},
+                {"AVK_POUND", XmlConstants.SHELL_KEY_VALUE_AVKPOUND},
+                {"AVK_POWER", XmlConstants.SHELL_KEY_VALUE_AVKPOWER},
+                {"AVK_END", XmlConstants.SHELL_KEY_VALUE_AVKEND},
+                {"AVK_SEND", XmlConstants.SHELL_KEY_VALUE_AVKSEND},
+                {"AVK_CLR", XmlConstants.SHELL_KEY_VALUE_AVKCLR},
+                {"AVK_UP", XmlConstants.SHELL_KEY_VALUE_AVKUP},
+                {"AVK_DOWN", XmlConstants.SHELL_KEY_VALUE_AVKAVKDOWN},
+                {"AVK_LEFT", XmlConstants.SHELL_KEY_VALUE_AVKLEFT},	
+                {"AVK_RIGHT", XmlConstants.SHELL_KEY_VALUE_AVKRIGHT},	
+                {"AVK_SELECT", XmlConstants.SHELL_KEY_VALUE_AVKSELECT},	
+                {"AVK_SOFT1", XmlConstants.SHELL_KEY_VALUE_AVKSOFT1},	
+                {"AVK_SOFT2", XmlConstants.SHELL_KEY_VALUE_AVKSOFT2},	
+                {"AVK_SOFT3", XmlConstants.SHELL_KEY_VALUE_AVKSOFT3},	
+                {"AVK_SOFT4", XmlConstants.SHELL_KEY_VALUE_AVKSOFT4},	
+                {"AVK_FUNCTION1", XmlConstants.SHELL_KEY_VALUE_AVKFUNCTION1},	
+                {"AVK_FUNCTION2", XmlConstants.SHELL_KEY_VALUE_AVKFUNCTION2},	
+                {"AVK_FUNCTION3", XmlConstants.SHELL_KEY_VALUE_AVKFUNCTION3},	
+                {"AVK_FUNCTION", XmlConstants.SHELL_KEY_VALUE_AVKFUNCTION},	
+                {"AVK_MENU", XmlConstants.SHELL_KEY_VALUE_AVKMENU},	
+                {"AVK_INFO", XmlConstants.SHELL_KEY_VALUE_AVKINFO},	
+                {"AVK_SHIFT", XmlConstants.SHELL_KEY_VALUE_AVKSHIFT},		
+                {"AVK_MESSAGE", XmlConstants.SHELL_KEY_VALUE_AVKMESSAGE},	
+                {"AVK_MUTE", XmlConstants.SHELL_KEY_VALUE_AVKMUTE},	
+                {"AVK_STORE", XmlConstants.SHELL_KEY_VALUE_AVKSTORE},		
+                {"AVK_RECALL", XmlConstants.SHELL_KEY_VALUE_AVKRECALL},	
+                {"AVK_PUNC1", XmlConstants.SHELL_KEY_VALUE_AVKPUNC1}, 	
+                {"AVK_PUNC2", XmlConstants.SHELL_KEY_VALUE_AVKPUNC2}, 	
+                {"AVK_VOLUME_UP", XmlConstants.SHELL_KEY_VALUE_AVKVOLUMEUP},	
+                {"AVK_VOLUME_DOWN", XmlConstants.SHELL_KEY_VALUE_AVKVOLUMEDOWN},	
+                {"AVK_WEB_ACCESS", XmlConstants.SHELL_KEY_VALUE_AVKWEBACESS},	
+                {"AVK_VOICE_MEMO", XmlConstants.SHELL_KEY_VALUE_AVKVOICEMEMO},	
+                {"AVK_SPEAKER", XmlConstants.SHELL_KEY_VALUE_AVKSPEAKER},	
+                {"AVK_TAP", XmlConstants.SHELL_KEY_VALUE_AVKTAP},	
+                {"AVK_PTT", XmlConstants.SHELL_KEY_VALUE_AVKPTT},	
+                {"AVK_LSHIFT", XmlConstants.SHELL_KEY_VALUE_AVKLSHIFT},	
+                {"AVK_RSHIFT", XmlConstants.SHELL_KEY_VALUE_AVKRSHIFT},	
+                {"AVK_LCTRL", XmlConstants.SHELL_KEY_VALUE_AVKLCTRL},	
+                {"AVK_RCTRL", XmlConstants.SHELL_KEY_VALUE_AVKRCTRL},	
+                {"AVK_LALT", XmlConstants.SHELL_KEY_VALUE_AVKLALT},	
+                {"AVK_RALT", XmlConstants.SHELL_KEY_VALUE_AVKRALT},	
+                {"AVK_CAPLK", XmlConstants.SHELL_KEY_VALUE_AVKCAPLK},	
+                {"AVK_SCRLK", XmlConstants.SHELL_KEY_VALUE_AVKSCRLK},	
+                {"AVK_NUMLK", XmlConstants.SHELL_KEY_VALUE_AVKNUMLK},	
+                {"AVK_LNGHANGUL", XmlConstants.SHELL_KEY_VALUE_AVKLNGHANGUL},	
+                {"AVK_LNGJUNJA", XmlConstants.SHELL_KEY_VALUE_AVKLNGJUNJA},	
+                {"AVK_LNGFIN", XmlConstants.SHELL_KEY_VALUE_AVKLNGFIN},	
+                {"AVK_LNGHANJA", XmlConstants.SHELL_KEY_VALUE_AVKLNGHANJA},	
+                {"AVK_PRSCRN", XmlConstants.SHELL_KEY_VALUE_AVKPRSCRN},	
+                {"AVK_BREAK", XmlConstants.SHELL_KEY_VALUE_AVKBREAK},	
+                {"AVK_TXINSERT", XmlConstants.SHELL_KEY_VALUE_AVKTXTINSERT},	
+                {"AVK_TXDELETE", XmlConstants.SHELL_KEY_VALUE_AVKDELETE},	
+                {"AVK_TXHOME", XmlConstants.SHELL_KEY_VALUE_AVKHOME},	
+                {"AVK_TXEND", XmlConstants.SHELL_KEY_VALUE_AVKTXEND},	
+                {"AVK_TXPGUP", XmlConstants.SHELL_KEY_VALUE_AVKTXPGUP},	
+                {"AVK_TXPGDOWN", XmlConstants.SHELL_KEY_VALUE_AVKTXPGDOWN}, 	
+                {"AVK_GP_1", XmlConstants.SHELL_KEY_VALUE_AVKGP1},	
+                {"AVK_GP_2", XmlConstants.SHELL_KEY_VALUE_AVKGP2},	
+                {"AVK_GP_3", XmlConstants.SHELL_KEY_VALUE_AVKGP3},	
+                {"AVK_GP_4", XmlConstants.SHELL_KEY_VALUE_AVKGP4},	
+                {"AVK_GP_5", XmlConstants.SHELL_KEY_VALUE_AVKGP5},	
+                {"AVK_GP_6", XmlConstants.SHELL_KEY_VALUE_AVKGP6},	
+                {"AVK_GP_SL", XmlConstants.SHELL_KEY_VALUE_AVKGPSL},	
+                {"AVK_GP_SR", XmlConstants.SHELL_KEY_VALUE_AVKGPSR},			
+                {"VAL_ANY", XmlConstants.NOTIFIER_VAL_ANY},	
             };
             return shellKeyMaskValues;
         }
@@ -179,11 +179,11 @@ namespace ResourceCore
         {
             Dictionary<int, string> appletTypes = new Dictionary<int, string>()
             {
-                {0x0010, "Game"},
-                {0x0008, "Tools"},
-                {0x0020, "PIM"},
-                {0x0040, "Web Applet"},
-                { 0x0001, "Hidden"}
+                {XmlConstants.AEE_AFLAG_GAME, "Game"},
+                {XmlConstants.AEE_AFLAG_TOOL, "Tools"},
+                {XmlConstants.AEE_AFLAG_PIM, "PIM"},
+                {XmlConstants.AEE_AFLAG_WEB, "Web Applet"},
+                { XmlConstants.AEE_AFLAG_HIDDEN, "Hidden"}
             };
             return appletTypes;
         }
@@ -196,17 +196,17 @@ namespace ResourceCore
             //Using Mask values from Brew2.x version. 
             List<Privilege> brewPrivileges = new List<Privilege>()
             {
-                new Privilege("AEEPRIVID_PLFile", "0x0001"),
-                new Privilege("AEEPRIVID_PLNetwork", "0x0002"),
-                new Privilege("AEEPRIVID_PLWeb", "0x0008"),
-                new Privilege("AEEPRIVID_PLTapi", "0x0004"),
-                new Privilege("AEEPRIVID_PLPosLocation", "0x0080"),
-                new Privilege("AEEPRIVID_PLRinger", "0x0100"),
-                new Privilege("AEEPRIVID_PLSharedWrite", "0x0040"),
-                new Privilege("AEEPRIVID_PLSectorInfo", "0x0400"),
-                new Privilege("AEEPRIVID_PLAddrBook", "0x0200"),
-                new Privilege("AEEPRIVID_PLSystem", "0xffff"),
-                new Privilege("AEEPRIVID_PLDownload", "0x0020"),
+                new Privilege("AEEPRIVID_PLFile", XmlConstants.AEEPRIVID_PLFile),
+                new Privilege("AEEPRIVID_PLNetwork", XmlConstants.AEEPRIVID_PLNetwork),
+                new Privilege("AEEPRIVID_PLWeb", XmlConstants.AEEPRIVID_PLWeb),
+                new Privilege("AEEPRIVID_PLTapi", XmlConstants.AEEPRIVID_PLTapi),
+                new Privilege("AEEPRIVID_PLPosLocation", XmlConstants.AEEPRIVID_PLPosLocation),
+                new Privilege("AEEPRIVID_PLRinger", XmlConstants.AEEPRIVID_PLRinger),
+                new Privilege("AEEPRIVID_PLSharedWrite", XmlConstants.AEEPRIVID_PLSharedWrite),
+                new Privilege("AEEPRIVID_PLSectorInfo", XmlConstants.AEEPRIVID_PLSectorInfo),
+                new Privilege("AEEPRIVID_PLAddrBook", XmlConstants.AEEPRIVID_PLAddrBook),
+                new Privilege("AEEPRIVID_PLSystem", XmlConstants.AEEPRIVID_PLSystem),
+                new Privilege("AEEPRIVID_PLDownload", XmlConstants.AEEPRIVID_PLDownload),
             };
 
             return brewPrivileges;

@@ -327,20 +327,20 @@ namespace ResourceCore
 
         public string Author
         {
-            get { return GetModRes(6, 1); }
-            set { SetModRes(6, 1, value); }
+            get { return GetModRes(6, XmlConstants.StringType); }
+            set { SetModRes(6, XmlConstants.StringType, value); }
         }
 
         public string Copyright
         {
-            get { return GetModRes(7, 1); }
-            set { SetModRes(7, 1, value); }
+            get { return GetModRes(7, XmlConstants.StringType); }
+            set { SetModRes(7, XmlConstants.StringType, value); }
         }
 
         public string Version
         {
-            get { return GetModRes(8, 1); }
-            set { SetModRes(8, 1, value); }
+            get { return GetModRes(8, XmlConstants.StringType); }
+            set { SetModRes(8, XmlConstants.StringType, value); }
         }
 
         public int Encoding
@@ -456,24 +456,24 @@ namespace ResourceCore
                             bool isMatchFound = false;
 
                             //Getting the id of the applet icon
-                            if (applet.BaseId == (id - 1))
+                            if (applet.BaseId == (id - XmlConstants.APPLET_ICON_OFFSET))
                             {
                                 isMatchFound = true;
                                 applet.AppletIcon = moduleRes.Data;
                             }
                             //Getting the Id of the Applet Image
-                            else if (applet.BaseId == (id - 2))
+                            else if (applet.BaseId == (id - XmlConstants.APPLET_IMAGE_OFFSET))
                             {
                                 isMatchFound = true;
                                 applet.AppletImage = moduleRes.Data;
                             }
                             //Getting the Id of the applet thumb
-                            else if (applet.BaseId == (id - 3))
+                            else if (applet.BaseId == (id - XmlConstants.APPLET_THUMB_OFFSET))
                             {
                                 isMatchFound = true;
                                 applet.AppletThumb = moduleRes.Data;
                             }
-                            else if (applet.BaseId == (id - 19))
+                            else if (applet.BaseId == (id - XmlConstants.APPLET_XLARGE_IMAGE_OFFSET))
                             {
                                 isMatchFound = true;
                                 applet.AppletXLargeImage = moduleRes.Data;
@@ -706,7 +706,7 @@ namespace ResourceCore
             _applets.Add(applet);
             _luaTables.Add(applet.ResourceTable);
             // The applet name goes into the string resource at offset 0 of its block.
-            this.SetModRes(applet.BaseId, 1, applet.Name);
+            this.SetModRes(applet.BaseId, XmlConstants.StringType, applet.Name);
             //Adding the CLASSID in to the ClassIdList
             AddIncludeFile(applet.BidPath);
             AddIDToModuleClassIDList(applet.ClassIdName, applet.ClassIdValue, applet.BidPath, false);
@@ -802,12 +802,12 @@ namespace ResourceCore
             {
                 // When a type 6 resource is overwritten, inline hex data becomes a file reference,
                 // because the new data is treated as a path.
-                if (6 == type && string.Equals(updateRes.Source, "hex"))
+                if (XmlConstants.ObjectType == type && string.Equals(updateRes.Source, "hex"))
                 {
                     updateRes.Source = "file";
                 }
                 updateRes.Data = data;
-                if (type == 6)
+                if (type == XmlConstants.ObjectType)
                 {
                     string mimeType = MimeTypes.SuggestType(data);
                     if (updateRes.MimeType != mimeType)
@@ -821,11 +821,11 @@ namespace ResourceCore
                 // A new resource gets its source from its type: 1 becomes text, 6 becomes a file.
                 // For other types the source is left as constructed.
                 ModRes resToAdd = new ModRes(id.ToString(), type, null);
-                if (type == 1)
+                if (type == XmlConstants.StringType)
                 {
                     resToAdd.Source = "text";
                 }
-                else if (type == 6)
+                else if (type == XmlConstants.ObjectType)
                 {
                     resToAdd.Source = "file";
                     resToAdd.MimeType = MimeTypes.SuggestType(data);
@@ -1454,7 +1454,7 @@ namespace ResourceCore
                 {
                     applet.Name = res.Data;
                 }
-                if (this.GetAppletResources(applet.BaseId, 1, out res))
+                if (this.GetAppletResources(applet.BaseId, XmlConstants.APPLET_ICON_OFFSET, out res))
                 {
                     string resType = res.Source.Trim();
                     // A "hex" source holds inline data rather than a path, so it is stored as is
@@ -1469,7 +1469,7 @@ namespace ResourceCore
                         applet.AppletIcon = GetImagePath(res.Data);
                     }
                 }
-                if (this.GetAppletResources(applet.BaseId, 2, out res))
+                if (this.GetAppletResources(applet.BaseId, XmlConstants.APPLET_IMAGE_OFFSET, out res))
                 {
                     string resType = res.Source.Trim();
                     if (resType.ToLower().Equals("hex"))
@@ -1482,7 +1482,7 @@ namespace ResourceCore
                         applet.AppletImage = GetImagePath(res.Data);
                     }
                 }
-                if (this.GetAppletResources(applet.BaseId, 3, out res))
+                if (this.GetAppletResources(applet.BaseId, XmlConstants.APPLET_THUMB_OFFSET, out res))
                 {
                     string resType = res.Source.Trim();
                     if (resType.ToLower().Equals("hex"))
@@ -1515,7 +1515,7 @@ namespace ResourceCore
                         res.IsDisplay = true;
                     }
                 }
-                if (this.GetAppletResources(applet.BaseId, 19, out res))
+                if (this.GetAppletResources(applet.BaseId, XmlConstants.APPLET_XLARGE_IMAGE_OFFSET, out res))
                 {
                     string resType = res.Source.Trim();
                     if (resType.ToLower().Equals("hex"))
@@ -2559,7 +2559,7 @@ namespace ResourceCore
                     data += ";";
                 }
             }
-            this.SetModRes(id, 1, data);
+            this.SetModRes(id, XmlConstants.StringType, data);
         }
 
         private bool CLSIDNotInAppletOrClass(string clsid)

@@ -342,9 +342,9 @@ namespace ResourceCore
 
             switch (val)
             {
-                case 0x01001000: return "AEECLSID_SHELL";
-                case 0x01001007: return "AEECLSID_TAPI";
-                case 0x0100102E: return "AEECLSID_NET";
+                case XmlConstants.AEECLSID_SHELL_VALUE: return "AEECLSID_SHELL";
+                case XmlConstants.AEECLSID_TAPI_VALUE: return "AEECLSID_TAPI";
+                case XmlConstants.AEECLSID_NET_VALUE: return "AEECLSID_NET";
             }
 
             if (typeValue.ToUpper().IndexOf("0X") == 0)
@@ -370,15 +370,15 @@ namespace ResourceCore
                 case "AEECLSID_NET":
                     // Convert.ToString gives lower-case hex, for example "0x0100102e", while
                     // ModuleBuitInItems gives upper case.
-                    hexval = "0x" + Convert.ToString(0x0100102E, 16).PadLeft(8, '0');
+                    hexval = "0x" + Convert.ToString(XmlConstants.AEECLSID_NET_VALUE, 16).PadLeft(8, '0');
                     break;
 
                 case "AEECLSID_SHELL":
-                    hexval = "0x" + Convert.ToString(0x01001000, 16).PadLeft(8, '0');
+                    hexval = "0x" + Convert.ToString(XmlConstants.AEECLSID_SHELL_VALUE, 16).PadLeft(8, '0');
                     break;
 
                 case "AEECLSID_TAPI":
-                    hexval = "0x" + Convert.ToString(0x01001007, 16).PadLeft(8, '0');
+                    hexval = "0x" + Convert.ToString(XmlConstants.AEECLSID_TAPI_VALUE, 16).PadLeft(8, '0');
                     break;
             }
             return hexval;
