@@ -481,9 +481,8 @@ namespace ResourceCore
 
         /// <summary>
         /// Runs the compiler with paths relative to the input directory. It changes the process
-        /// working directory for the whole run, which affects every other thread. The early returns
-        /// below skip restoring the working directory. InputFile is reduced to a bare file name, so
-        /// a later call resolves it against the changed directory.
+        /// working directory for the whole run, which affects every other thread. InputFile is reduced
+        /// to a bare file name, so a later call resolves it against the changed directory.
         /// </summary>
         private bool CompileWithCIFC()
         {
@@ -673,7 +672,6 @@ namespace ResourceCore
                         OutputFile = SystemUtilities.ResolvePath(Path.Combine(inputFileDirectory, InputFile), OutputFile);
                     }
                     _errors.Add(String.Format(Properties.Resources.msgDecompileOutFileName, OutputFile));
-                    decompileResult = true;
                 }
 
                 //Restore to old working directory.

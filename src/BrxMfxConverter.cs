@@ -551,7 +551,7 @@ namespace ResourceCore
 								int strResId = int.Parse(rscBaseId) + 6;
 								cifDocument += "ModRsc {\n";
 								cifDocument += "\tid = " + strResId.ToString() + ",\n";
-								cifDocument += "\ttype = " + "1" + ",\n";
+								cifDocument += "\ttype = 1,\n";
 								cifDocument += "\tdata = " + "EncStringRscData(" + strAppEncType + ",\"";
 								cifDocument += cppSource + "\")\n}\n\n";
 							}

@@ -293,8 +293,7 @@ namespace ResourceCore
                         string[] nameValue = trimedLine.Split(new char[] { ParserConst.EqualSign });
                         if (nameValue.Length >= 2)
                         {
-                            string val = nameValue[1].TrimStart().TrimEnd();
-                            includeDirectories.Add(val);
+                            includeDirectories.Add(nameValue[1].TrimStart().TrimEnd());
                         }
                     }
                     else // in the middle of a table

@@ -252,8 +252,7 @@ namespace ResourceCore
             FileInfo fileinfo = new FileInfo(_documentPath);
             // Keeps only the text before the first dot, so "app.v2.cif" yields "app", not
             // "app.v2".
-            string filename = fileinfo.Name.Split('.')[0];
-            return filename;
+            return fileinfo.Name.Split('.')[0];
         }
 
         /// <summary>

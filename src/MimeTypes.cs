@@ -58,8 +58,7 @@ namespace ResourceCore
             if(subParts.Length>1)
             {
                 // The subtype becomes the extension, so "audio/vnd.qcelp" gives ".vnd.qcelp".
-                string tempStr = "." + subParts[subParts.Length-1].ToLower();
-                return tempStr;
+                return "." + subParts[subParts.Length-1].ToLower();
             }
 
             // Text without a slash is returned unchanged, not as an extension.

@@ -246,11 +246,11 @@ namespace ResourceCore
                 {
                     _isDirty = true;
                 }
-                string temp = _source;
+                string oldSource = _source;
                 _source = value;
                 // Switching from hex to text leaves the table text untouched; the data line is
                 // rewritten only on a later change.
-                if ("hex".Equals(temp) && "text".Equals(value))
+                if ("hex".Equals(oldSource) && "text".Equals(value))
                 {
                     return;
                 }
@@ -672,8 +672,7 @@ namespace ResourceCore
                     sb.Append("\\");
                     // Each pair of hex digits becomes a decimal escape, e.g. "0A1F" gives
                     // "\10\31".
-                    byte temp = Convert.ToByte(hexString.Substring(i, 2), 16);
-                    sb.Append(temp.ToString());
+                    sb.Append(Convert.ToByte(hexString.Substring(i, 2), 16).ToString());
                 }
 
 

@@ -674,8 +674,7 @@ namespace ResourceCore
             string classId = applet.ClassIdValue;
             if (applet.ClassIdValue.ToUpper().StartsWith("0X"))
             {
-                int temp = StringUtilities.GetValueFromString(applet.ClassIdValue);
-                classId = temp.ToString();
+                classId = StringUtilities.GetValueFromString(applet.ClassIdValue).ToString();
             }
             foreach (Applet existApplet in _applets)
             {
@@ -724,8 +723,7 @@ namespace ResourceCore
             string classId = applet.ClassIdValue;
             if (applet.ClassIdValue.ToUpper().StartsWith("0X"))
             {
-                int temp = StringUtilities.GetValueFromString(applet.ClassIdValue);
-                classId = temp.ToString();
+                classId = StringUtilities.GetValueFromString(applet.ClassIdValue).ToString();
             }
             foreach (Applet existApplet in _applets)
             {
@@ -2114,8 +2112,7 @@ namespace ResourceCore
             // true.
             if (handlerClassID.ToUpper().StartsWith("0X"))
             {
-                int value = StringUtilities.GetValueFromString(handlerClassID);
-                classId = value.ToString();
+                classId = StringUtilities.GetValueFromString(handlerClassID).ToString();
             }
             foreach (SysRsc sysRsc in _systemResources)
             {
@@ -2567,16 +2564,14 @@ namespace ResourceCore
             string classId = clsid;
             if (clsid.ToUpper().StartsWith("0X"))
             {
-                int value = StringUtilities.GetValueFromString(clsid);
-                classId = value.ToString();
+                classId = StringUtilities.GetValueFromString(clsid).ToString();
             }
             foreach (Applet applet in _applets)
             {
                 string appletClassId = applet.ClassIdValue;
                 if (applet.ClassIdValue.ToUpper().StartsWith("0X"))
                 {
-                    int value = StringUtilities.GetValueFromString(applet.ClassIdValue);
-                    appletClassId = value.ToString();
+                    appletClassId = StringUtilities.GetValueFromString(applet.ClassIdValue).ToString();
                 }
                 // A system resource's data is matched against an applet or class by name or by
                 // numeric class ID.
