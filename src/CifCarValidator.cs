@@ -538,13 +538,14 @@ namespace ResourceCore
                     if (invokingInstance is ModuleCIF)
                     {
                         ModuleCIF module = invokingInstance as ModuleCIF;
-                        if (module.Declarations.ContainsKey(priv.Trim()))
+                        string declaredName = priv.Trim();
+                        if (module.Declarations.ContainsKey(declaredName))
                         {
-                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.Declarations[priv.Trim()]);
+                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.Declarations[declaredName]);
                         }
-                        else if(module.LocalDeclarations.ContainsKey(priv.Trim()))
+                        else if(module.LocalDeclarations.ContainsKey(declaredName))
                         {
-                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.LocalDeclarations[priv.Trim()]);
+                            isBrewPrivilege = IsBrewPrivilege(brewPrivileges, module.LocalDeclarations[declaredName]);
                         }
                     }
                 }

@@ -69,10 +69,7 @@ namespace ResourceCore
         {
             foreach (Privilege item in _privileges)
             {
-                // A privilege counts as already present when its name or its CLSID matches,
-                // ignoring case; an empty name or CLSID matches nothing.
-                if ((!String.IsNullOrEmpty(item.PrivilegeName) && item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase)) ||
-                    (!String.IsNullOrEmpty(item.PrivilegeCLSID) && item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase)))
+                if (IsSamePrivilege(item, privilege))
                 {
                     return false;
                 }
@@ -91,8 +88,7 @@ namespace ResourceCore
         {
             foreach (Privilege item in _privileges)
             {
-                if ((!String.IsNullOrEmpty(item.PrivilegeName) && item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase)) ||
-                    (!String.IsNullOrEmpty(item.PrivilegeCLSID) && item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase)))
+                if (IsSamePrivilege(item, privilege))
                 {
                     // Removing inside the foreach is allowed only because the method returns right
                     // after, before the enumerator moves on.
@@ -109,6 +105,16 @@ namespace ResourceCore
         #endregion Public Methods
 
         #region Private Methods
+
+        /// <summary>
+        /// A privilege is the same when its name or its CLSID matches, ignoring case; an empty
+        /// name or CLSID matches nothing.
+        /// </summary>
+        private static bool IsSamePrivilege(Privilege item, Privilege privilege)
+        {
+            return (!String.IsNullOrEmpty(item.PrivilegeName) && item.PrivilegeName.Equals(privilege.PrivilegeName, StringComparison.OrdinalIgnoreCase)) ||
+                (!String.IsNullOrEmpty(item.PrivilegeCLSID) && item.PrivilegeCLSID.Equals(privilege.PrivilegeCLSID, StringComparison.OrdinalIgnoreCase));
+        }
 
         /// <summary>
         /// Creates the LuaTable for the Legacy Privileges
